@@ -1,0 +1,11 @@
+namespace Raldevan.Base.Enums;
+
+/// <summary>
+/// Active is 0 and so the default state.
+/// </summary>
+public enum SystemState
+{
+    Active,
+    Suspended,
+    IdleTimeOut
+}

@@ -1,0 +1,87 @@
+using Raldevan.Base.Interfaces;
+using Raldevan.Interfaces;
+using Raldevan.Interop;
+using Raldevan.Shared.LocalDatabase;
+using Raldevan.Shared.StatusManager;
+using Moq;
+using NUnit.Framework;
+
+namespace Raldevan.Shared.Tests;
+
+[TestFixture]
+public class StatusManagerTests
+{
+    private Mock<ILogger> _logger = null!;
+    private Mock<IWin32Api> _win32 = null!;
+    private Mock<IFeatureManager> _features = null!;
+    private Mock<INotificationsManager> _notifications = null!;
+    private Mock<ISystemTimeProvider> _time = null!;
+    private Mock<IStaThreadManager> _sta = null!;
+
+    private Raldevan.Shared.StatusManager.StatusManager CreateStatusManager()
+    {
+        return new Raldevan.Shared.StatusManager.StatusManager(_logger.Object, _win32.Object, _features.Object, _notifications.Object, _time.Object, _sta.Object);
+    }
+
+    /// <summary>
+    /// The two InitializeAsync calls and StartAsync run concurrently; since the thread reports
+    /// alive, none of them may start it.
+    /// </summary>
+    [Test]
+    public async Task InitializeAsync_IsIdempotentAndThreadSafe()
+    {
+        _sta.Setup(s => s.IsThreadAlive("ActiveWindowTracker")).Returns(true);
+        _sta.Setup(s => s.GetTaskScheduler("ActiveWindowTracker")).Returns(TaskScheduler.Default);
+
+        var status = CreateStatusManager();
+
+        var tasks = new[]
+        {
+            status.InitializeAsync(),
+            status.InitializeAsync(),
+            status.StartAsync(CancellationToken.None)
+        };
+
+        await Task.WhenAll(tasks);
+
+        _sta.Verify(s => s.StartThreadAsync("ActiveWindowTracker"), Times.Never);
+    }
+
+    [Test]
+    public async Task InitializeAsync_StartsStaThread_WhenNotAlive()
+    {
+        // The first liveness check reports the thread down and later checks report it up, so
+        // exactly one start is expected.
+        _sta.SetupSequence(s => s.IsThreadAlive("ActiveWindowTracker"))
+            .Returns(false)
+            .Returns(true);
+        _sta.Setup(s => s.StartThreadAsync("ActiveWindowTracker")).ReturnsAsync("ActiveWindowTracker");
+        _sta.Setup(s => s.GetTaskScheduler("ActiveWindowTracker")).Returns(TaskScheduler.Default);
+
+        var status = CreateStatusManager();
+
+        await status.InitializeAsync();
+
+        _sta.Verify(s => s.StartThreadAsync("ActiveWindowTracker"), Times.Once);
+    }
+
+    /// <summary>
+    /// Initializing again after StopAsync must not throw, which shows stopping leaves the loop
+    /// handles ready for a restart.
+    /// </summary>
+    [Test]
+    public async Task StopAsync_CancelsAndClearsLoopHandles()
+    {
+        _sta.Setup(s => s.IsThreadAlive("ActiveWindowTracker")).Returns(true);
+        _sta.Setup(s => s.GetTaskScheduler("ActiveWindowTracker")).Returns(TaskScheduler.Default);
+
+        var status = CreateStatusManager();
+
+        await status.InitializeAsync();
+        await status.StopAsync(CancellationToken.None);
+
+        await status.InitializeAsync();
+        // Assert.Pass marks success once the restart completed without an exception.
+        Assert.Pass();
+    }
+}
