@@ -1,12 +1,13 @@
 namespace Raldevan.Base.Enums;
 
 /// <summary>
-/// Implicit values from 0, so Normal is the default.
+/// Implicit values from 0, so Default is the default.
 /// </summary>
 public enum NotificationIconTypes
 {
-    Normal,
+    Default,
     Paused,
     Idle,
-    Tracking
+    Tracking,
+    Suspended = Idle
 }

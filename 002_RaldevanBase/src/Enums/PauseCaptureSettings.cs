@@ -9,17 +9,17 @@ namespace Raldevan.Base.Enums;
 public enum PauseCaptureSettings
 {
     [Description("Debug only 30s")]
-    Debug30Seconds = -2,
+    ShowSecondHand = -2,
     [Description("5 minutes")]
-    FiveMinutes = 5,
+    Pause5Minutes = 5,
     [Description("15 minutes")]
-    FifteenMinutes = 15,
+    Pause15Minutes = 15,
     [Description("30 minutes")]
-    ThirtyMinutes = 30,
+    Pause30Minutes = 30,
     [Description("1 hour")]
-    OneHour = 60,
+    Pause1Hour = 60,
     [Description("Until midnight")]
-    EndOfDay = -1,
+    PauseUntilMidnight = -1,
     [Description("Resume capture")]
     ResumeCapture = -3
 }

@@ -7,5 +7,5 @@ public enum SystemState
 {
     Active,
     Suspended,
-    IdleTimeOut
+    Timeout
 }

@@ -8,17 +8,19 @@ namespace Raldevan.Base.Enums
     /// login, logged-in states, and utility views.</remarks>
     public enum Views
     {
-        LoginView,
-        LoggedInView,
-        AboutBox,
+        Login,
+        LoggedIn,
+        About,
         PreflightChecks,
         Debug,
+        DebugWindow = Debug,
         /// <summary>
-        /// Hide, Restore and Exit sit beside the real views, so one navigation request can also
-        /// hide the window, bring it back or close the application.
+        /// TrayApp, Cant and Exit sit beside the real views, so one navigation request can also
+        /// hide the window to the tray, bring it back or close the application.
         /// </summary>
-        Hide,
-        Restore,
-        Exit
+        TrayApp,
+        Cant,
+        Exit,
+        HardwareReset
     }
 }
