@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 
 using System.Text;
 
-using Raldevan.Base.Interop;
+using Raldevan.Base.Interfaces;
 
 namespace Raldevan.Interop;
 
