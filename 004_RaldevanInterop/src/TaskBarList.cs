@@ -117,7 +117,7 @@ public static partial class TaskbarList
         try
         {
             // A zero handle has no taskbar button to clear, so the call is skipped.
-            if (windowHandle == nint.Zero)
+            if (windowHandle == IntPtr.Zero)
                 return;
 
             // Use MyTaskbarInstance to ensure it's properly initialized
@@ -128,7 +128,7 @@ public static partial class TaskbarList
             }
 
             // A zero icon handle removes the overlay; the empty description goes with it.
-            instance.SetOverlayIcon(windowHandle, nint.Zero, "");
+            instance.SetOverlayIcon(windowHandle, IntPtr.Zero, "");
         }
         catch (COMException)
         {

@@ -105,4 +105,23 @@ public class FeatureManagerTests
         // result, so one failure does not drop the other provider's entry.
         Assert.That(receivedResults?[1].ErrorMessage, Is.EqualTo(provider2Result.ErrorMessage));
     }
+
+    [Test]
+    public async Task SignIn_WithTheProgramsProviders_ReportsLoggedInForEach()
+    {
+        // The user manager accepts a sign-in only when every result is Logged_In, so the config
+        // service's and the local file's success outcomes must both count as Logged_In.
+        var featureManager = new FeatureManager(_loggerMock.Object);
+        var statusManager = new Mock<IStatusManager>();
+        featureManager.RegisterFeatureProvider(new Raldevan.Shared.Configuration.FeatureManager.Providers.ConfigServiceProvider(
+            _loggerMock.Object, Mock.Of<Raldevan.Shared.Configuration.IConfigServiceClient>(), statusManager.Object));
+        featureManager.RegisterFeatureProvider(new Raldevan.Shared.Configuration.FeatureManager.Providers.LocalFileProvider(_loggerMock.Object, featureManager));
+        IList<IFeatureSignInResult>? ready = null;
+        featureManager.FeatureFlagsReady += (_, results) => ready = results;
+
+        var results = await featureManager.SignIn(_userMock.Object);
+
+        Assert.That(results.Select(r => r.LoginResult), Is.EqualTo(new[] { LoginReason.Logged_In, LoginReason.Logged_In }));
+        Assert.That(ready, Is.SameAs(results));
+    }
 }

@@ -1,7 +1,7 @@
 using System;
 using Raldevan.Base.Interfaces;
 using Raldevan.Shared.Configuration.FeatureManager;
-using Raldevan.Shared.Configuration.FeatureManager.FeatureCatalog;
+using static Raldevan.Shared.Configuration.FeatureManager.FeatureCatalog;
 using Raldevan.Shared.Sentry;
 using Moq;
 using NUnit.Framework;
@@ -762,7 +762,7 @@ public class PersistedFeatureFlagTests
 
         // A null default with a provider given must come back as null. No substitute value may be
         // made up for it.
-        var result5 = _featureManager.GetFlag("test-flag", null!, "ConfigServiceProvider");
+        var result5 = _featureManager.GetFlag<string>("test-flag", null!, "ConfigServiceProvider");
         Assert.That(result5, Is.Null);
     }
 

@@ -299,7 +299,7 @@ namespace Raldevan.Shared.Configuration.FeatureManager
         /// Flags are keyed by name alone. If two providers or override sources share a flag name,
         /// only the last one survives, and its source is reported.
         /// </summary>
-        public IEnumerable<(string name, string source, object data)> GetAllFlags()
+        public IEnumerable<(string FlagName, string Source, object? Value)> GetAllFlags()
         {
             var flags = new Dictionary<string, IFeatureManagerItem>();
             
@@ -948,7 +948,7 @@ namespace Raldevan.Shared.Configuration.FeatureManager
 
                 // Enum names are matched case-sensitively (ignoreCase is false). Numeric strings
                 // are also accepted by Enum.TryParse.
-                if (default(TType) is Enum && Enum.TryParse(typeof(TType), raw, false, out var enumResult))
+                if (default(TType) is Enum && TryParseEnum(typeof(TType), raw, false, out var enumResult))
                 {
                     converted = (TType)enumResult;
                     return true;
@@ -1035,9 +1035,8 @@ namespace Raldevan.Shared.Configuration.FeatureManager
                     try
                     {
                         var doubleValue = ldValue.AsDouble;
-                        // MidpointRounding.ToZero truncates the fraction: 3.9 becomes 3 and -3.9
-                        // becomes -3.
-                        var rounded = (long)Math.Round(doubleValue, MidpointRounding.ToZero);
+                        // Truncating drops the fraction: 3.9 becomes 3 and -3.9 becomes -3.
+                        var rounded = (long)Math.Truncate(doubleValue);
                         if (rounded >= int.MinValue && rounded <= int.MaxValue)
                         {
                             converted = (TType)(object)(int)rounded;
