@@ -26,7 +26,6 @@ using Raldevan.Base.Events;
 using Raldevan.Base.Interfaces;
 using Raldevan.Shared.Sentry;
 using Raldevan.Interop;
-using Raldevan.Interop.SentryNative;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using ILogger = Raldevan.Base.Interfaces.ILogger;

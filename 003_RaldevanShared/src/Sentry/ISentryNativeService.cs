@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.Text.Json;
-using Raldevan.Interop.SentryNative;
+using static Raldevan.Interop.SentryNative;
 
 namespace Raldevan.Shared.Sentry
 {

@@ -95,7 +95,7 @@ namespace Raldevan.Shared.Sentry
                     ShutdownTimeout = sentryConfig.ShutdownTimeout ?? 10000,
                     SymbolizeStacktraces = sentryConfig.SymbolizeStacktraces ?? true,
                     SendDefaultPii = sentryConfig.SendDefaultPii ?? true,
-                    LoggerLevel = SentryLevel.SENTRY_LEVEL_WARNING,
+                    LoggerLevel = SentryLevel.Warning,
 
                     // Database path for crash dumps
                     DatabasePath = Path.Combine(
@@ -410,7 +410,7 @@ namespace Raldevan.Shared.Sentry
                 }
 
                 // Exceptions are always reported at error level, whatever the context holds.
-                var eventId = _client.CaptureException(exception, SentryLevel.SENTRY_LEVEL_ERROR);
+                var eventId = _client.CaptureException(exception, SentryLevel.Error);
 
                 if (!string.IsNullOrEmpty(eventId))
                 {
@@ -449,7 +449,7 @@ namespace Raldevan.Shared.Sentry
         /// <param name="message">The message to capture</param>
         /// <param name="level">Severity level of the message</param>
         /// <returns>Event ID of the captured message, or null if capture failed</returns>
-        public string CaptureMessage(string message, SentryLevel level = SentryLevel.SENTRY_LEVEL_INFO)
+        public string CaptureMessage(string message, SentryLevel level = SentryLevel.Info)
         {
             if (!_initialized)
                 return null;
@@ -507,7 +507,7 @@ namespace Raldevan.Shared.Sentry
             try
             {
                 // A null category is sent as "default".
-                _client.AddBreadcrumb(message, category ?? "default", SentryLevel.SENTRY_LEVEL_INFO);
+                _client.AddBreadcrumb(message, category ?? "default", SentryLevel.Info);
             }
             catch (Exception exception)
             {
