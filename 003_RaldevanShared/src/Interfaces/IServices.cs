@@ -101,3 +101,17 @@ public interface ITrackedActivity
     string Technology { get; }
     string DurationAsString { get; }
 }
+
+public interface ICloudExchangeActivity
+{
+    string Id { get; set; }
+    string RecordKey { get; }
+    string SearchKey { get; set; }
+    DateTime StartTime { get; set; }
+    DateTime EndTime { get; set; }
+    Raldevan.Shared.Models.CloudExchangeFolder Folder { get; set; }
+    string Status { get; set; }
+    string Type { get; set; }
+    string InternetAccountName { get; set; }
+    string DurationAsString { get; }
+}

@@ -11,7 +11,7 @@ namespace Raldevan.Interfaces;
 /// </summary>
 public interface IUserManager
 {
-    IUser CurrentUser { get; set; }
+    IUser CurrentUser { get; }
     bool InitUserFromVault();
     bool InitUserFromDataBase();
     Task ProcessLoginResponse(LoginResult loginResult);

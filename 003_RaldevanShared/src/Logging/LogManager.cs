@@ -1,6 +1,7 @@
 using Raldevan.Base.Interfaces;
 using Raldevan.Interfaces;
 using Raldevan.Shared.Configuration;
+using FeatureManager = Raldevan.Shared.Configuration.FeatureManager;
 using Serilog;
 using Serilog.Configuration;
 using Serilog.Core;
@@ -143,13 +144,13 @@ public class LogManager : ILogManager, Raldevan.Base.Interfaces.ILogger
             
             // Group settings by namespace for cleaner presentation
             var settingsByNamespace = allFlags
-                .Where(f => f.Key != "agentWindowsApplicationEntries" && 
-                           f.Key != "agentWebsiteEntries") // Application and website entries are written separately
-                .GroupBy(f => f.Namespace)
+                .Where(f => f.FlagName != "agentWindowsApplicationEntries" && 
+                           f.FlagName != "agentWebsiteEntries") // Application and website entries are written separately
+                .GroupBy(f => f.Source)
                 .ToDictionary(
                     g => g.Key,
                     g => g.ToDictionary(
-                        f => f.Key,
+                        f => f.FlagName,
                         f => ToSerializableFlagValue(f.Value)));
             
             // This writes straight to the file and skips Serilog, so the dump appears no matter
@@ -167,7 +168,7 @@ public class LogManager : ILogManager, Raldevan.Base.Interfaces.ILogger
             });
             
             // Also log the full list of application entries
-            var appEntriesFlag = allFlags.FirstOrDefault(f => f.Key == "agentWindowsApplicationEntries");
+            var appEntriesFlag = allFlags.FirstOrDefault(f => f.FlagName == "agentWindowsApplicationEntries");
             // Application and website entries are left out of the grouped settings above, and each
             // one is written here as its own line.
             if (appEntriesFlag.Value != null)
@@ -181,7 +182,7 @@ public class LogManager : ILogManager, Raldevan.Base.Interfaces.ILogger
                 });
             }
             
-            var websiteEntriesFlag = allFlags.FirstOrDefault(f => f.Key == "agentWebsiteEntries");
+            var websiteEntriesFlag = allFlags.FirstOrDefault(f => f.FlagName == "agentWebsiteEntries");
             if (websiteEntriesFlag.Value != null)
             {
                 var serialized = ToSerializableFlagValue(websiteEntriesFlag.Value);
@@ -706,7 +707,7 @@ public class LogManager : ILogManager, Raldevan.Base.Interfaces.ILogger
     {
         if (sendToSentry && exception != null)
         {
-            Sentry.SentrySdk.CaptureException(exception);
+            global::Sentry.SentrySdk.CaptureException(exception);
         }
     }
 }

@@ -3,6 +3,7 @@ using Raldevan.Interfaces.Networking;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.Net;
+using System.Net.Http;
 
 namespace Raldevan.Shared.Networking
 {
@@ -52,7 +53,7 @@ namespace Raldevan.Shared.Networking
         {
             try
             {
-                return await ExecuteAsync(HttpMethod.Patch, uri, serializedBody, accessToken ?? string.Empty);
+                return await ExecuteAsync(new HttpMethod("PATCH"), uri, serializedBody, accessToken ?? string.Empty);
             }
             catch (Exception ex)
             {
@@ -120,9 +121,9 @@ namespace Raldevan.Shared.Networking
             HttpResponseMessage response;
             try
             {
-                // The stream must stay open until PutAsync completes. The `await using` disposes
-                // it only after the response is read.
-                await using FileStream fileStream = File.OpenRead(bitmapPath);
+                // The stream must stay open until PutAsync completes. The `using` disposes it only
+                // after the response is read.
+                using FileStream fileStream = File.OpenRead(bitmapPath);
                 // A plain HttpClient is used instead of the policy, so there is no access token
                 // and no retry. The pre-signed URL carries its own authorization.
                 using var httpClient = new HttpClient();

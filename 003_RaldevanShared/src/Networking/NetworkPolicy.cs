@@ -28,6 +28,7 @@ namespace Raldevan.Shared.Networking
         /// them.
         /// </summary>
         private static readonly HttpClient Client;
+        private static readonly ThreadLocal<Random> Jitter = new(() => new Random(Guid.NewGuid().GetHashCode()));
 
         private readonly ILogger _logger;
         private readonly IVersionInformation _versionInformation;
@@ -78,16 +79,11 @@ namespace Raldevan.Shared.Networking
 
             // Use generous static defaults for HttpClient.
             // Dynamic timeouts are enforced per-request via CancellationTokenSource.
-            var handler = new SocketsHttpHandler
+            // .NET Framework's handler has no pooled-connection or connect timeouts; the OS picks
+            // the TLS protocols.
+            var handler = new HttpClientHandler
             {
-                AutomaticDecompression = DecompressionMethods.GZip,
-                SslOptions = new System.Net.Security.SslClientAuthenticationOptions
-                {
-                    EnabledSslProtocols = SslProtocols.None // Use OS defaults
-                },
-                PooledConnectionLifetime = TimeSpan.FromMinutes(defaults.PooledConnectionLifetimeMinutes),
-                PooledConnectionIdleTimeout = TimeSpan.FromMinutes(defaults.PooledConnectionIdleTimeoutMinutes),
-                ConnectTimeout = TimeSpan.FromSeconds(defaults.ConnectTimeoutSeconds)
+                AutomaticDecompression = DecompressionMethods.GZip
             };
 
             // The client owns the handler; neither is disposed, because both live for the whole
@@ -132,7 +128,7 @@ namespace Raldevan.Shared.Networking
             // Add jitter to prevent the "Thundering Herd" problem where a server outage
             // causes all clients to retry exactly at the same millisecond, crashing the server
             // immediately upon recovery again
-            var jitter = TimeSpan.FromMilliseconds(Random.Shared.Next(0, config.MaxRetryJitterMs));
+            var jitter = TimeSpan.FromMilliseconds(Jitter.Value.Next(0, config.MaxRetryJitterMs));
             return exponentialBackoff + jitter;
         }
 

@@ -7,6 +7,7 @@ using Raldevan.Interop;
 using Raldevan.Shared.Properties;
 using Microsoft.Toolkit.Uwp.Notifications;
 using NotificationIconTypes = Raldevan.Base.Enums.NotificationIconTypes;
+using NavigateEventArgs = Raldevan.Base.Events.NavigateEventArgs;
 
 namespace Raldevan.Shared.Notifications;
 

@@ -11,7 +11,7 @@ public class ScreenReaderNotifier : IScreenReaderNotifier
     private const int SPI_GETSCREENREADER = 0x0046;
     private const int SPIF_UPDATEINIFILE = 0x01;
     private const int SPIF_SENDCHANGE = 0x02;
-    private static readonly nint HWND_BROADCAST = new(0xffff);
+    private static readonly nint HWND_BROADCAST = new IntPtr(0xffff);
     private const int WM_WININICHANGE = 0x001A;
 
     private readonly IWin32Api _win32Api;

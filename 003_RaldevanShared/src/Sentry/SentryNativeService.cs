@@ -626,9 +626,9 @@ namespace Raldevan.Shared.Sentry
                 _client.SetExtra("total_memory_mb", (GC.GetTotalMemory(false) / 1024 / 1024).ToString());
                 _client.SetExtra("working_set_mb", (Environment.WorkingSet / 1024 / 1024).ToString());
                 _client.SetExtra("cpu_count", Environment.ProcessorCount.ToString());
-                // TickCount64 counts milliseconds since the system started, not since the process
+                // TickCount counts milliseconds since the system started, not since the process
                 // started.
-                _client.SetExtra("uptime_ms", Environment.TickCount64.ToString());
+                _client.SetExtra("uptime_ms", ((uint)Environment.TickCount).ToString());
 
                 // Process and diagnostics info with proper disposal
                 using var process = Process.GetCurrentProcess();
@@ -763,7 +763,7 @@ namespace Raldevan.Shared.Sentry
                 // CRITICAL: Update with CURRENT values when crash is captured
                 _client.SetExtra("current_memory_mb", (GC.GetTotalMemory(false) / 1024 / 1024).ToString());
                 _client.SetExtra("current_working_set_mb", (Environment.WorkingSet / 1024 / 1024).ToString());
-                _client.SetExtra("current_uptime_ms", Environment.TickCount64.ToString());
+                _client.SetExtra("current_uptime_ms", ((uint)Environment.TickCount).ToString());
                 // Collection counts are cumulative since the process started, not since the last
                 // capture.
                 _client.SetExtra("current_gc_gen0", GC.CollectionCount(0).ToString());

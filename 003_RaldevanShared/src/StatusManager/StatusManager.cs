@@ -37,8 +37,8 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 	/// delegates stay referenced while their native hooks exist, which keeps the garbage collector
 	/// from reclaiming them.
 	/// </summary>
-	private static nint _keyBoardHookId = nint.Zero;
-	private static nint _mouseHookId = nint.Zero;
+	private static nint _keyBoardHookId = IntPtr.Zero;
+	private static nint _mouseHookId = IntPtr.Zero;
 	private readonly ILogger _logger;
 	private readonly Raldevan.Interop.IWin32Api _win32Api;
 	private readonly IFeatureManager _featureManager;
@@ -105,16 +105,16 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 	{
 		try
 		{
-			if (_keyBoardHookId != nint.Zero)
+			if (_keyBoardHookId != IntPtr.Zero)
 			{
 				_win32Api.UnhookWindowsHookEx(_keyBoardHookId);
-				_keyBoardHookId = nint.Zero;
+				_keyBoardHookId = IntPtr.Zero;
 			}
 
-			if (_mouseHookId != nint.Zero)
+			if (_mouseHookId != IntPtr.Zero)
 			{
 				_win32Api.UnhookWindowsHookEx(_mouseHookId);
-				_mouseHookId = nint.Zero;
+				_mouseHookId = IntPtr.Zero;
 			}
 		}
 		catch (Exception ex)
@@ -156,7 +156,7 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 			using var curModule = curProcess.MainModule;
 			// Each hook is installed only if it is not already set, so calling AfterLoggedIn
 			// repeatedly installs no duplicate hooks.
-			if (_keyBoardHookId == nint.Zero)
+			if (_keyBoardHookId == IntPtr.Zero)
 			{
 				// The delegate is stored before SetWindowsHookEx receives it, so the delegate is
 				// referenced for as long as the native hook uses it.
@@ -164,7 +164,7 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 				_keyBoardHookId = SetKeyboardHook(curModule?.ModuleName);
 			}
 
-			if (_mouseHookId != nint.Zero)
+			if (_mouseHookId != IntPtr.Zero)
 			{
 				return;
 			}
@@ -184,7 +184,7 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 		// attempted again on the next call.
 		if (string.IsNullOrWhiteSpace(curModuleModuleName))
 		{
-			return nint.Zero;
+			return IntPtr.Zero;
 		}
 
 		try
@@ -198,7 +198,7 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 			_logger.Warn("Failed to set keyboard hook", ex);
 		}
 
-		return nint.Zero;
+		return IntPtr.Zero;
 	}
 
 	private nint KeyboardHookCallback(int nCode, nint wParam, nint lParam)
@@ -229,14 +229,14 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 
 		// If CallNextHookEx throws, zero is returned so the input is still passed on rather than
 		// blocked.
-		return nint.Zero;
+		return IntPtr.Zero;
 	}
 
 	private nint SetMouseHook(string? curModuleModuleName)
 	{
 		if (string.IsNullOrWhiteSpace(curModuleModuleName))
 		{
-			return nint.Zero;
+			return IntPtr.Zero;
 		}
 
 		try
@@ -250,7 +250,7 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 			_logger.Warn("Failed to set mouse hook", ex);
 		}
 
-		return nint.Zero;
+		return IntPtr.Zero;
 	}
 
 	private nint MouseHookCallback(int nCode, nint wParam, nint lParam)
@@ -1028,6 +1028,11 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 
 		return isInternetConnected;
 	}
+
+	/// <summary>
+	/// The same check as IsInternetConnected, run off the caller's thread.
+	/// </summary>
+	public Task<bool> ForceCheckConnectivityAsync() => Task.Run(IsInternetConnected);
 
 	public bool ShouldSuspendCapture() => (_currentState == SystemState.Suspended) || (_currentState == SystemState.Timeout);
 

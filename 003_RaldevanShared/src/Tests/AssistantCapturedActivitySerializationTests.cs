@@ -111,8 +111,8 @@ namespace Raldevan.Shared.Tests
                 Taxonomy = new Base.Models.Taxonomy
                 {
                     Domain = Base.Enums.TaxonomyDomain.Work,
-                    Source = Base.Enums.TaxonomySource.MacOS,
-                    Category = Base.Enums.TaxonomyCategory.Communication,
+                    Source = Base.Enums.TaxonomySource.Mobile,
+                    Category = Base.Enums.TaxonomyCategory.Chat,
                     Technology = Base.Enums.TaxonomyTechnology.GoogleChrome
                 }
             };
@@ -133,7 +133,7 @@ namespace Raldevan.Shared.Tests
             // Assert
             Assert.That(deserializedActivity, Is.Not.Null);
             Assert.That(deserializedActivity!.Taxonomy, Is.Not.Null);
-            // MacOS and GoogleChrome are used here, not the values from the first test, so the
+            // Mobile and GoogleChrome are used here, not the values from the first test, so the
             // round trip covers more members.
             Assert.That(deserializedActivity.Taxonomy!.Domain, Is.EqualTo(originalActivity.Taxonomy!.Domain));
             Assert.That(deserializedActivity.Taxonomy.Source, Is.EqualTo(originalActivity.Taxonomy.Source));

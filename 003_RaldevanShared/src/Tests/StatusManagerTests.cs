@@ -18,6 +18,17 @@ public class StatusManagerTests
     private Mock<ISystemTimeProvider> _time = null!;
     private Mock<IStaThreadManager> _sta = null!;
 
+    [SetUp]
+    public void SetUp()
+    {
+        _logger = new Mock<ILogger>();
+        _win32 = new Mock<IWin32Api>();
+        _features = new Mock<IFeatureManager>();
+        _notifications = new Mock<INotificationsManager>();
+        _time = new Mock<ISystemTimeProvider>();
+        _sta = new Mock<IStaThreadManager>();
+    }
+
     private Raldevan.Shared.StatusManager.StatusManager CreateStatusManager()
     {
         return new Raldevan.Shared.StatusManager.StatusManager(_logger.Object, _win32.Object, _features.Object, _notifications.Object, _time.Object, _sta.Object);

@@ -477,7 +477,7 @@ public class StaThreadManager : IStaThreadManager, IDisposable
         }
         finally
         {
-            await registration.DisposeAsync();
+            registration.Dispose();
         }
     }
 
@@ -533,7 +533,7 @@ public class StaThreadManager : IStaThreadManager, IDisposable
         try
         {
             // Link external cancellation without taking back the leader task
-            await using var registration = cancellationToken.Register(() => leaderTcs.TrySetCanceled());
+            using var registration = cancellationToken.Register(() => leaderTcs.TrySetCanceled());
 
             var context = threadInfo.Context;
             // The leader TCS is completed from the STA thread by ExecuteCoalescedWorkAsync, but
@@ -602,7 +602,7 @@ public class StaThreadManager : IStaThreadManager, IDisposable
             // Synchronous delegates complete immediately and skip the continuation. Otherwise the
             // continuation runs synchronously on whatever thread completes the inner task.
             var t = func();
-            if (t.IsCompletedSuccessfully)
+            if (t.Status == TaskStatus.RanToCompletion)
             {
                 tcs.TrySetResult(t.Result);
                 MarkWorkContext(name, key, timeout, "completed", inFlight: false);
@@ -611,7 +611,7 @@ public class StaThreadManager : IStaThreadManager, IDisposable
             {
                 t.ContinueWith(task =>
                 {
-                    if (task.IsCompletedSuccessfully)
+                    if (task.Status == TaskStatus.RanToCompletion)
                     {
                         tcs.TrySetResult(task.Result);
                         MarkWorkContext(name, key, timeout, "completed", inFlight: false);
@@ -930,7 +930,7 @@ public class StaThreadManager : IStaThreadManager, IDisposable
             // Each release uses a zero timeout, so the call only posts the shutdown message and
             // does not wait for the thread to exit. Release also takes _lock, which this thread
             // already holds, so the lock is re-entered.
-            shutdownTasks = _staThreads.Keys.Select(name => ReleaseThreadAsync(name, TimeSpan.Zero)).ToArray();
+            shutdownTasks = _staThreads.Keys.ToList().Select(name => ReleaseThreadAsync(name, TimeSpan.Zero)).ToArray();
         }
 
         if (shutdownTasks.Length == 0)

@@ -1,8 +1,7 @@
 using Raldevan.Base.Enums;
 using Raldevan.Base.Interfaces;
 using Raldevan.Interfaces;
-using Raldevan.Shared.Configuration.FeatureManager.FeatureCatalog;
-using Raldevan.Shared.Extensions;
+using static Raldevan.Shared.Configuration.FeatureManager.FeatureCatalog;
 using Raldevan.Shared.Sentry;
 using IdentityModel.OidcClient;
 using Microsoft.Win32;

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using Raldevan.Base.Interfaces;
-using Raldevan.Shared.Configuration.FeatureManager.FeatureCatalog;
+using static Raldevan.Shared.Configuration.FeatureManager.FeatureCatalog;
 using Raldevan.Interfaces;
 using Raldevan.Interop;
 using Serilog;
@@ -80,7 +80,7 @@ namespace Raldevan.Shared.WatchDog
                         _logger.Error("Application hanging, terminating for recovery restart");
 
                         // Dispose and flush Serilog (or other logging) 
-                        await Log.CloseAndFlushAsync();
+                        await Task.Run(Log.CloseAndFlush);
                         // Both flushes run because Environment.Exit below skips any pending async
                         // log writes.
                         Log.CloseAndFlush();

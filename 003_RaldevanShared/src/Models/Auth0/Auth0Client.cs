@@ -174,7 +174,7 @@ public class Auth0Client : IAuth0Client
                 var upn = string.Empty;
                 try
                 {
-                    upn = UserPrincipal.Current.UserPrincipalName;
+                    upn = CurrentUserPrincipalName();
                 }
                 catch (Exception e)
                 {
@@ -216,6 +216,13 @@ public class Auth0Client : IAuth0Client
         // Reached only when an exception was caught above.
         return new LoginResult("Login failed");
     }
+
+    /// <summary>
+    /// Kept apart so that a machine without the directory services assembly fails inside the
+    /// caller's try, not when LoginAsync itself is compiled.
+    /// </summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static string CurrentUserPrincipalName() => UserPrincipal.Current.UserPrincipalName;
 
     private void ProcessLoginResult(LoginResult loginResult)
     {
