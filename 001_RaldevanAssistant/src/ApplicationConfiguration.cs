@@ -6,7 +6,5 @@ internal static class ApplicationConfiguration
     {
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
-        // Per-monitor DPI mode must be set before any window is created, so call this first.
-        Application.SetHighDpiMode(HighDpiMode.PerMonitorV2);
     }
 }

@@ -1,6 +1,7 @@
 using Raldevan.Base.Events;
 using Raldevan.Base.Interfaces;
 using Raldevan.Base.Enums;
+using NavigateEventArgs = Raldevan.Base.Events.NavigateEventArgs;
 
 namespace Raldevan.Assistant;
 

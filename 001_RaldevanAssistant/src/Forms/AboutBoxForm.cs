@@ -93,7 +93,7 @@ public class AboutBoxForm : BaseForm, IAboutBoxFormView
 
                 try
                 {
-                    await _installManager.ApplyUpdateAsync(silent: true);
+                    await _installManager.ApplyUpdateAsync(applyOnRestart: true);
                 }
                 catch
                 {

@@ -7,6 +7,7 @@ using Raldevan.Interfaces.Views;
 using Raldevan.Interop;
 using Raldevan.Shared.Threading;
 using Microsoft.Extensions.DependencyInjection;
+using NavigateEventArgs = Raldevan.Base.Events.NavigateEventArgs;
 
 namespace Raldevan.Assistant.Forms;
 
@@ -111,7 +112,7 @@ public class BaseForm : Form, IBaseFormView
             {
                 // Capture modifier state NOW (while user is still holding keys), not later.
                 KeyModifiers debugMods = GetCurrentModifiers();
-                NavigateToEvent.Navigate(new NavigateEventArgs(Views.Debug, Modifiers: debugMods));
+                NavigateToEvent.Navigate(new NavigateEventArgs(Views.Debug, modifiers: debugMods));
             }
             if ((int)m.WParam == SystemXPathFinderId)
             {
@@ -291,7 +292,19 @@ public class BaseForm : Form, IBaseFormView
     {
         // Truncates toward zero. At 144 DPI, Scale(120) = 180. At 120 DPI, Scale(355) = 443.75,
         // which becomes 443.
-        return (int)(value * (DeviceDpi / 96.0f));
+        return (int)(value * (ScreenDpi / 96.0f));
+    }
+
+    /// <summary>
+    /// The DPI the window paints at, read from its graphics (Mono's forms have no DeviceDpi).
+    /// </summary>
+    private float ScreenDpi
+    {
+        get
+        {
+            using var graphics = CreateGraphics();
+            return graphics.DpiX;
+        }
     }
 
     /// <summary>

@@ -17,6 +17,7 @@ using Raldevan.Interfaces;
 using Raldevan.Interfaces.Views;
 using Raldevan.Interop;
 using ILogger = Raldevan.Base.Interfaces.ILogger;
+using NavigateEventArgs = Raldevan.Base.Events.NavigateEventArgs;
 
 namespace Raldevan.Assistant.Forms
 {

@@ -13,6 +13,8 @@ using System.ComponentModel;
 using System.Runtime.InteropServices;
 using static Raldevan.Interop.Win32ApiConstants;
 using static Raldevan.Interop.Win32ApiEnums;
+using FeatureManager = Raldevan.Shared.Configuration.FeatureManager;
+using NavigateEventArgs = Raldevan.Base.Events.NavigateEventArgs;
 
 namespace Raldevan.Assistant.Forms;
 public class LoginForm : BaseForm, Interfaces.Views.ILoginFormView
@@ -29,7 +31,7 @@ public class LoginForm : BaseForm, Interfaces.Views.ILoginFormView
     private readonly IAssistantServiceManager _assistantServiceManager;
     private readonly IFeatureManager _featureManager;
     private bool? _previousLidState;
-    private nint _screenStateNotifyHandle = nint.Zero;
+    private nint _screenStateNotifyHandle = IntPtr.Zero;
     private readonly INotificationsManager _notificationsManager;
     private System.Timers.Timer? _loginRetryTimer;
     private readonly object _handleCreationLock = new();

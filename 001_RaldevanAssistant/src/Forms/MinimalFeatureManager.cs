@@ -27,7 +27,7 @@ internal class MinimalFeatureManager : IFeatureManager
         return new Dictionary<string, IFeatureManagerItem>();
     }
 
-    public IEnumerable<(string source, string flagName, object? flagValue)> GetAllFlags()
+    public IEnumerable<(string FlagName, string Source, object? Value)> GetAllFlags()
     {
         return Enumerable.Empty<(string, string, object?)>();
     }

@@ -14,6 +14,8 @@ using Microsoft.Web.WebView2.WinForms;
 
 namespace Raldevan.Assistant.Forms;
 
+using Environment = System.Environment;
+
 public class PreflightChecksForm : BaseForm, IPreflightChecksFormView
 {
     private readonly List<PreflightCheck> _checks;

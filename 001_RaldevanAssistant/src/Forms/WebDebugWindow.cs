@@ -1787,7 +1787,7 @@ public class WebDebugWindow : Form
         if (e.Session == null) return;
         try
         {
-            uint pid = e.Session.ActiveWindowInformation.ProcessId;
+            uint pid = e.Session.ActiveWindowInformation.ProcessId ?? 0;
             var iconData = GetAppIconDataUri(pid);
             var payload = new
             {

@@ -11,6 +11,7 @@ using Raldevan.Shared.Configuration.FeatureManager;
 namespace Raldevan.Assistant.Runtime;
 
 using Microsoft.Extensions.Hosting;
+using Environment = System.Environment;
 
 public sealed class MonitorHostService : BackgroundService
 {

@@ -17,6 +17,7 @@ public interface IStatusManager
     event EventHandler? ResumingCapture;
     event EventHandler<DebugIdleTimerEventArgs>? OnIdleTimeMessage;
     IRaldevanEnvironment RaldevanEnvironment { get; set; }
+    bool CapturePausedByUser { get; set; }
     bool IsInternetConnected();
     Task<bool> ForceCheckConnectivityAsync();
     bool ShouldSuspendCapture();
