@@ -13,11 +13,13 @@ namespace Raldevan.Assistant;
 /// to the tray, restoring the window and exiting.
 /// </summary>
 public class Navigator(IServiceProvider services, LoginForm loginForm, LoggedInForm loggedInForm,
-    ICaptureManager captureManager, IFormsApplicationLifetime applicationLifetime)
+    ICaptureManager captureManager, IFormsApplicationLifetime applicationLifetime) : IDisposable
 {
     private IBaseFormView _current = loginForm;
 
     public void Subscribe() => NavigateToEvent.NavigateEvent += OnNavigate;
+
+    public void Dispose() => NavigateToEvent.NavigateEvent -= OnNavigate;
 
     private void OnNavigate(NavigateEventArgs args)
     {

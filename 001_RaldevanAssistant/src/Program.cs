@@ -52,7 +52,6 @@ public static class Program
         SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 
         using var host = BuildHost(LoadEnvironment(), SynchronizationContext.Current);
-        ServiceProvider = host.Services;
         Start(host);
 
         Application.Run(host.Services.GetRequiredService<LoginForm>());
@@ -144,7 +143,7 @@ public static class Program
     /// </summary>
     public static void Start(IHost host)
     {
-        var services = host.Services;
+        var services = ServiceProvider = host.Services;
         var environment = services.GetRequiredService<IRaldevanEnvironment>();
         var featureManager = services.GetRequiredService<FeatureManager>();
         var logManager = services.GetRequiredService<LogManager>();

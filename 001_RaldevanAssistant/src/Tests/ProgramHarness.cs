@@ -1,0 +1,194 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.ExceptionServices;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using NUnit.Framework;
+using Raldevan.Assistant.Forms;
+using StandInServices;
+
+namespace Raldevan.Assistant.Tests;
+
+/// <summary>
+/// The one thread all test windows live on: Mono's forms send every posted call to the first
+/// thread that made a forms synchronization context, so a second UI thread would never run.
+/// </summary>
+internal static class Ui
+{
+    private static readonly Lazy<SynchronizationContext> Context = new(StartThread);
+
+    private static SynchronizationContext StartThread()
+    {
+        var ready = new TaskCompletionSource<SynchronizationContext>();
+        var thread = new Thread(() =>
+        {
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            ready.SetResult(SynchronizationContext.Current!);
+            // A plain pump, not Application.Run, so the program's own Application.Exit can't end it.
+            while (true)
+            {
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+        }) { IsBackground = true, Name = "Test UI" };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        return ready.Task.Result;
+    }
+
+    public static SynchronizationContext SynchronizationContext => Context.Value;
+
+    public static T Run<T>(Func<T> func)
+    {
+        T result = default!;
+        ExceptionDispatchInfo? error = null;
+        Context.Value.Send(_ =>
+        {
+            try { result = func(); }
+            catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+        }, null);
+        error?.Throw();
+        return result;
+    }
+
+    public static void Run(Action action) => Run(() => { action(); return 0; });
+
+    /// <summary>
+    /// For what opens a modal window: queued on the UI thread without waiting for it.
+    /// </summary>
+    public static void Post(Action action) => Context.Value.Post(_ => action(), null);
+
+    public static void WaitUntil(Func<bool> condition, string what, int timeoutMs = 30000)
+    {
+        var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+        while (!Run(condition))
+        {
+            if (DateTime.UtcNow > deadline)
+            {
+                Assert.Fail("Timed out waiting until " + what);
+            }
+
+            Thread.Sleep(100);
+        }
+    }
+
+    /// <summary>
+    /// What the window manager does when a window comes to the front; Xvfb without one never does.
+    /// </summary>
+    public static void Activate(Form form) =>
+        Run(() => typeof(Form).GetMethod("OnActivated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
+            .Invoke(form, [EventArgs.Empty]));
+
+    public static TControl Find<TControl>(Control form, string name) where TControl : Control =>
+        (TControl)form.Controls.Find(name, true).Single();
+}
+
+/// <summary>
+/// The program started the way Main starts it, with its user folders in a temporary directory and
+/// its environment pointing at an in-process stand-in server.
+/// </summary>
+internal sealed class RunningProgram : IDisposable
+{
+    private RunningProgram(string root, StandInServer server)
+    {
+        Root = root;
+        Server = server;
+    }
+
+    public string Root { get; }
+    public StandInServer Server { get; private set; }
+    public IHost Host { get; private set; } = null!;
+    public LoginForm LoginForm => Host.Services.GetRequiredService<LoginForm>();
+    public LoggedInForm LoggedInForm => Host.Services.GetRequiredService<LoggedInForm>();
+    public T Get<T>() where T : notnull => Host.Services.GetRequiredService<T>();
+
+    /// <summary>
+    /// A new user profile, and a stand-in with a copy of its data files (edited first if asked).
+    /// </summary>
+    public static RunningProgram Start(Action<string>? editData = null, int accessTokenLifetimeSeconds = 3600, bool serverRunning = true)
+    {
+        var root = Path.Combine(Path.GetTempPath(), "raldevan-tests", Guid.NewGuid().ToString("N"));
+        var data = Path.Combine(root, "standin");
+        Directory.CreateDirectory(data);
+        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data")))
+        {
+            File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+        }
+
+        editData?.Invoke(data);
+        var program = new RunningProgram(root, new StandInServer(FreePort(), data, accessTokenLifetimeSeconds));
+        if (serverRunning)
+        {
+            program.Server.Start();
+        }
+
+        program.Launch();
+        return program;
+    }
+
+    /// <summary>
+    /// Starts the program (again) on the same profile, as a restart does.
+    /// </summary>
+    public void Launch()
+    {
+        System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+        System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
+        var environment = Program.LoadEnvironment();
+        environment.Auth0Authority = Server.BaseUri.ToString();
+        environment.ConfigServiceEndpoint = Server.ConfigServiceEndpoint.ToString();
+        environment.AssistantServiceBaseUrl = Server.AssistantServiceBaseUrl.ToString();
+        environment.ExchangeServiceBaseUrl = Server.ExchangeServiceBaseUrl.ToString();
+
+        Ui.Run(() =>
+        {
+            Host = Program.BuildHost(environment, Ui.SynchronizationContext);
+            Program.Start(Host);
+            LoginForm.Show();
+        });
+    }
+
+    /// <summary>
+    /// Ends the program as its Main does after the message loop.
+    /// </summary>
+    public void Exit()
+    {
+        Ui.Run(() =>
+        {
+            Program.Stop(Host);
+            foreach (var form in Application.OpenForms.Cast<Form>().ToList())
+            {
+                form.Dispose();
+            }
+
+            Host.Dispose();
+        });
+    }
+
+    public void StopServer() => Server.Stop();
+
+    public void RestartServer()
+    {
+        var port = Server.BaseUri.Port;
+        Server = new StandInServer(port, Server.DataFolder);
+        Server.Start();
+    }
+
+    public void ClickSignIn() => Ui.Run(() => Ui.Find<Button>(LoginForm, "buttonSignInSSO").PerformClick());
+
+    public string LoginStatus => Ui.Run(() => Ui.Find<Label>(LoginForm, "labelSigninStatusText").Text);
+
+    public void Dispose()
+    {
+        Exit();
+        Server.Dispose();
+    }
+
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+}
