@@ -104,12 +104,13 @@ public static class Program
             services.AddSingleton<ConfigServiceProvider>();
             services.AddSingleton<IConfigServiceProvider>(sp => sp.GetRequiredService<ConfigServiceProvider>());
             services.AddSingleton<LocalFileProvider>();
-            services.AddSingleton<ILocalDatabase>(sp =>
+            services.AddSingleton(sp =>
             {
                 var localDatabase = ActivatorUtilities.CreateInstance<LocalDatabase>(sp);
                 localDatabase.SetDefaultEnvironment(environment);
                 return localDatabase;
             });
+            services.AddSingleton<ILocalDatabase>(sp => sp.GetRequiredService<LocalDatabase>());
             services.AddSingleton<IMixpanelManager, MixpanelManager>();
             services.AddSingleton<IExceptionFilter, SentryExceptionFilter>();
             services.AddSingleton<ILoginService>(new LoginService(uiContext));
@@ -168,6 +169,7 @@ public static class Program
     {
         host.Services.GetRequiredService<IWatchDogService>().Stop();
         host.StopAsync().GetAwaiter().GetResult();
+        host.Services.GetRequiredService<LocalDatabase>().Disconnect();
         host.Services.GetRequiredService<LogManager>().Shutdown();
     }
 }

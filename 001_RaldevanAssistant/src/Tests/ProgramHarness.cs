@@ -164,6 +164,23 @@ internal sealed class RunningProgram : IDisposable
         });
     }
 
+    /// <summary>
+    /// Changes the stand-in's configuration data, which it reads again on its next answer.
+    /// </summary>
+    public static void EditConfig(string dataFolder, Action<Newtonsoft.Json.Linq.JObject> edit)
+    {
+        var path = Path.Combine(dataFolder, "config.json");
+        var config = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(path));
+        edit(config);
+        File.WriteAllText(path, config.ToString());
+    }
+
+    public void SignIn()
+    {
+        ClickSignIn();
+        Ui.WaitUntil(() => LoggedInForm.Visible, "the logged-in window shows");
+    }
+
     public void StopServer() => Server.Stop();
 
     public void RestartServer()

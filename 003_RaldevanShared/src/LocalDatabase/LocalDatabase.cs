@@ -834,7 +834,9 @@ namespace Raldevan.Shared.LocalDatabase
         /// </summary>
         public void Disconnect()
         {
-            // After this every null-conditional call becomes a no-op and the finders return null.
+            // The file is closed, and after this every null-conditional call becomes a no-op and
+            // the finders return null.
+            InternalLocalDatabase?.Dispose();
             InternalLocalDatabase = null;
         }
 
