@@ -13,9 +13,10 @@ namespace Raldevan.Assistant;
 /// to the tray, restoring the window and exiting.
 /// </summary>
 public class Navigator(IServiceProvider services, LoginForm loginForm, LoggedInForm loggedInForm,
-    ICaptureManager captureManager, IFormsApplicationLifetime applicationLifetime) : IDisposable
+    ICaptureManager captureManager, IStatusManager statusManager, IFormsApplicationLifetime applicationLifetime) : IDisposable
 {
     private IBaseFormView _current = loginForm;
+    private WebDebugWindow? _debugWindow;
 
     public void Subscribe() => NavigateToEvent.NavigateEvent += OnNavigate;
 
@@ -48,6 +49,14 @@ public class Navigator(IServiceProvider services, LoginForm loginForm, LoggedInF
             case Views.PreflightChecks:
                 ShowModal(services.GetRequiredService<PreflightChecksForm>());
                 break;
+            case Views.Debug:
+                // Only where the debug window is allowed, or the request carries the bypass.
+                if (statusManager.GetAllowDebugWindow() || args.AllowDebugWindowBypass)
+                {
+                    ShowDebugWindow();
+                }
+
+                break;
             case Views.TrayApp:
                 _current.Hide();
                 break;
@@ -65,6 +74,17 @@ public class Navigator(IServiceProvider services, LoginForm loginForm, LoggedInF
         _current = view;
         view.Show();
         view.Activate();
+    }
+
+    private void ShowDebugWindow()
+    {
+        if (_debugWindow == null || _debugWindow.IsDisposed)
+        {
+            _debugWindow = services.GetRequiredService<WebDebugWindow>();
+        }
+
+        _debugWindow.Show();
+        _debugWindow.Activate();
     }
 
     private static void ShowModal<TForm>(TForm form) where TForm : Form

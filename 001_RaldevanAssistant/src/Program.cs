@@ -11,6 +11,7 @@ using Raldevan.Interfaces.Networking;
 using Raldevan.Interop;
 using Raldevan.Shared.AssistantService;
 using Raldevan.Shared.Configuration;
+using Raldevan.Shared.Configuration.FeatureManager;
 using Raldevan.Shared.Configuration.FeatureManager.Providers;
 using Raldevan.Shared.LocalDatabase;
 using Raldevan.Shared.Logging;
@@ -124,7 +125,8 @@ public static class Program
             services.AddSingleton<ISystemMetricsCollector, SystemMetricsCollector>();
             services.AddSingleton<IScreenReaderNotifier, ScreenReaderNotifier>();
             services.AddHostedService(sp => sp.GetRequiredService<StatusManager>());
-            services.AddHostedService(sp => new MonitorHostService(sp.GetRequiredService<ILogger>(), sp.GetRequiredService<IFeatureManager>()));
+            services.AddHostedService(sp => new MonitorHostService(sp.GetRequiredService<ILogger>(), sp.GetRequiredService<IFeatureManager>(),
+                alwaysRestart: sp.GetRequiredService<IFeatureManager>().GetFlag(FeatureCatalog.Monitor.RecoveryConfig).AlwaysRestart));
             services.AddSingleton<LoginForm>();
             services.AddSingleton(sp =>
             {
@@ -134,6 +136,7 @@ public static class Program
             });
             services.AddTransient<AboutBoxForm>();
             services.AddTransient<PreflightChecksForm>();
+            services.AddTransient<WebDebugWindow>();
             services.AddSingleton<Navigator>();
         }).Build();
     }

@@ -220,7 +220,7 @@ public class PreflightChecksForm : BaseForm, IPreflightChecksFormView
                         client.Timeout = TimeSpan.FromSeconds(30);
                         var discoveryResult = await client.GetDiscoveryDocumentAsync(new DiscoveryDocumentRequest
                         {
-                            Address = "https://auth.service.example", Policy =
+                            Address = statusManager.RaldevanEnvironment.Auth0Authority, Policy =
                             {
                                 RequireHttps = true,
                                 ValidateIssuerName = false
@@ -324,7 +324,7 @@ public class PreflightChecksForm : BaseForm, IPreflightChecksFormView
                             "application/json"
                         );
 
-                        var response = await client.PostAsync("https://configuration.service.example/graphql", content);
+                        var response = await client.PostAsync(statusManager.RaldevanEnvironment.ConfigServiceEndpoint, content);
                         sw.Stop();
                         // The body is read before the status check so it can be quoted when the
                         // call fails. On success it is not used.

@@ -105,7 +105,8 @@ internal sealed class RunningProgram : IDisposable
     /// <summary>
     /// A new user profile, and a stand-in with a copy of its data files (edited first if asked).
     /// </summary>
-    public static RunningProgram Start(Action<string>? editData = null, int accessTokenLifetimeSeconds = 3600, bool serverRunning = true)
+    public static RunningProgram Start(Action<string>? editData = null, int accessTokenLifetimeSeconds = 3600, bool serverRunning = true,
+        string? environmentCode = null)
     {
         var root = Path.Combine(Path.GetTempPath(), "raldevan-tests", Guid.NewGuid().ToString("N"));
         var data = Path.Combine(root, "standin");
@@ -122,17 +123,24 @@ internal sealed class RunningProgram : IDisposable
             program.Server.Start();
         }
 
-        program.Launch();
+        program.Launch(environmentCode);
         return program;
     }
 
     /// <summary>
     /// Starts the program (again) on the same profile, as a restart does.
     /// </summary>
-    public void Launch()
+    public void Launch(string? environmentCode = null)
     {
         System.Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
         System.Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
+        // The value the system menu's environment switch writes, read by the start.
+        using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Raldevan\raldevan.Assistant"))
+        {
+            if (environmentCode == null) key.DeleteValue("Environment", false);
+            else key.SetValue("Environment", environmentCode);
+        }
+
         var environment = Program.LoadEnvironment();
         environment.Auth0Authority = Server.BaseUri.ToString();
         environment.ConfigServiceEndpoint = Server.ConfigServiceEndpoint.ToString();
@@ -179,6 +187,16 @@ internal sealed class RunningProgram : IDisposable
     {
         ClickSignIn();
         Ui.WaitUntil(() => LoggedInForm.Visible, "the logged-in window shows");
+    }
+
+    /// <summary>
+    /// A flag value as the last session kept it in the registry (null removes it).
+    /// </summary>
+    public static void SetPersistedFlag(string name, string? json)
+    {
+        using var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Raldevan\raldevan.Assistant\PersistedFlags");
+        if (json == null) key.DeleteValue("LaunchDarklyProvider." + name, false);
+        else key.SetValue("LaunchDarklyProvider." + name, json);
     }
 
     public void StopServer() => Server.Stop();

@@ -95,4 +95,45 @@ public class StatusManagerTests
         // Assert.Pass marks success once the restart completed without an exception.
         Assert.Pass();
     }
+
+    private delegate bool LastInputCallback(ref Win32ApiConstants.LASTINPUTINFO info);
+
+    [Test]
+    public async Task IdlePastTheIdleTime_SuspendsCaptureAndShowsIdle_AndInputResumesIt()
+    {
+        _sta.Setup(s => s.IsThreadAlive("ActiveWindowTracker")).Returns(true);
+        _sta.Setup(s => s.GetTaskScheduler("ActiveWindowTracker")).Returns(TaskScheduler.Default);
+        _time.Setup(t => t.GetUtcNow()).Returns(() => DateTime.UtcNow);
+        _features.Setup(f => f.GetFlag(Raldevan.Shared.Configuration.FeatureManager.FeatureCatalog.Timing.AgentIdleTime)).Returns(60.0);
+        var lastInput = System.Environment.TickCount - 120_000;
+        _win32.Setup(w => w.GetLastInputInfo(ref It.Ref<Win32ApiConstants.LASTINPUTINFO>.IsAny))
+            .Returns(new LastInputCallback((ref Win32ApiConstants.LASTINPUTINFO info) =>
+            {
+                info.dwTime = (uint)lastInput;
+                return true;
+            }));
+        var trayIdle = false;
+        _notifications.Setup(n => n.UpdateTrayState(Raldevan.Base.Enums.NotificationIconTypes.Suspended, It.IsAny<string>())).Callback(() => trayIdle = true);
+        var status = CreateStatusManager();
+        var resumed = false;
+        status.ResumingCapture += (_, _) => resumed = true;
+
+        await status.InitializeAsync();
+        await WaitUntil(() => trayIdle);
+        Assert.That(status.ShouldSuspendCapture(), Is.True);
+
+        lastInput = System.Environment.TickCount;
+        await WaitUntil(() => resumed && !status.ShouldSuspendCapture());
+        await status.StopAsync(CancellationToken.None);
+    }
+
+    private static async Task WaitUntil(Func<bool> condition)
+    {
+        // The status loop looks at input every tenth one-second tick.
+        for (var waited = 0; !condition(); waited += 100)
+        {
+            Assert.That(waited, Is.LessThan(30000), "timed out");
+            await Task.Delay(100);
+        }
+    }
 }

@@ -111,8 +111,9 @@ public static class FeatureCatalog
 
     public static class Monitor
     {
-        public static readonly ConfigServiceFlag<bool> Enabled = new("monitorEnabled", false);
-        public static readonly ConfigServiceFlag<MonitorConfiguration> RecoveryConfig = new("monitorRecoveryConfig", MonitorConfiguration.Default);
+        // Read when the program starts, before any provider has signed in, so the last value is kept.
+        public static readonly PersistedLaunchDarklyFlag<bool> Enabled = new("monitor-enabled", false);
+        public static readonly PersistedLaunchDarklyFlag<MonitorConfiguration> RecoveryConfig = new("monitor-recovery-config", MonitorConfiguration.Default);
     }
 
     public static class Network
