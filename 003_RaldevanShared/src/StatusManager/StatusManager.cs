@@ -997,7 +997,8 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 		{
 			// 2 uses interface statistics and WinRT profiles, 3 and 4 use NetworkListManager, and
 			// any other value uses the V1 path.
-			isInternetConnected = InternetConnectionCheckVersion switch
+			// The debug console's offline switch overrides every check.
+			isInternetConnected = !_debugOffline && InternetConnectionCheckVersion switch
 			{
 				2 => IsInternetConnectedV2,
 				3 or 4 => IsInternetConnectedV3(),

@@ -72,7 +72,8 @@ public static class FeatureCatalog
         public const string logLevel = nameof(logLevel);
         public const string agentConfigurationRefreshInterval = "AgentConfigurationRefreshInterval";
 
-        public static readonly ConfigServiceFlag<bool> AllowDebugWindow = new("allowDebugWindow", false);
+        // Read when the first window is created, before any provider has signed in.
+        public static readonly PersistedLaunchDarklyFlag<bool> AllowDebugWindow = new("allow-debug-window", false);
         public static readonly ConfigServiceFlag<bool> AllowPauseCapture = new("allowPauseCapture", true);
         public static readonly ConfigServiceFlag<bool> EnableHiddenRecovery = new("enableHiddenRecovery", false);
         public static readonly ConfigServiceFlag<bool> EnableLoginForceSetForegroundWindow = new("enableLoginForceSetForegroundWindow", false);
