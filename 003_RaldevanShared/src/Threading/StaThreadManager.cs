@@ -186,7 +186,19 @@ public class StaThreadManager : IStaThreadManager, IDisposable
                     // Signal successful initialization
                     newThreadInfo.InitializationTcs.TrySetResult(true);
 
-                    System.Windows.Forms.Application.Run(hiddenForm);
+                    if (Type.GetType("Mono.Runtime") == null)
+                    {
+                        System.Windows.Forms.Application.Run(hiddenForm);
+                    }
+                    else
+                    {
+                        // Mono's forms hand every posted call to the first UI thread, and a second
+                        // message loop takes the X events that thread waits for while it scrolls. The
+                        // thread waits for its shutdown, whose Close disposes the never-shown form.
+                        using var closed = new System.Threading.ManualResetEventSlim();
+                        hiddenForm.Disposed += (_, _) => closed.Set();
+                        closed.Wait();
+                    }
                 }
                 catch (Exception ex)
                 {
