@@ -197,7 +197,11 @@ public class StaThreadManager : IStaThreadManager, IDisposable
                         // thread waits for its shutdown, whose Close disposes the never-shown form.
                         using var closed = new System.Threading.ManualResetEventSlim();
                         hiddenForm.Disposed += (_, _) => closed.Set();
-                        closed.Wait();
+                        // A shutdown posted as soon as initialization was signalled may have run already.
+                        if (!hiddenForm.IsDisposed)
+                        {
+                            closed.Wait();
+                        }
                     }
                 }
                 catch (Exception ex)
