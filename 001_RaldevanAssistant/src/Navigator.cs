@@ -17,6 +17,7 @@ public class Navigator(IServiceProvider services, LoginForm loginForm, LoggedInF
 {
     private IBaseFormView _current = loginForm;
     private WebDebugWindow? _debugWindow;
+    private bool _exiting;
 
     public void Subscribe() => NavigateToEvent.NavigateEvent += OnNavigate;
 
@@ -64,6 +65,7 @@ public class Navigator(IServiceProvider services, LoginForm loginForm, LoggedInF
                 Show(_current);
                 break;
             case Views.Exit:
+                _exiting = true;
                 applicationLifetime.Exit();
                 break;
         }
@@ -87,11 +89,17 @@ public class Navigator(IServiceProvider services, LoginForm loginForm, LoggedInF
         _debugWindow.Activate();
     }
 
-    private static void ShowModal<TForm>(TForm form) where TForm : Form
+    private void ShowModal<TForm>(TForm form) where TForm : Form
     {
         using (form)
         {
             form.ShowDialog();
+        }
+
+        // Under Mono an exit while the dialog was open ended only the dialog's message loop.
+        if (_exiting)
+        {
+            applicationLifetime.Exit();
         }
     }
 }

@@ -55,7 +55,10 @@ public static class Program
         using var host = BuildHost(LoadEnvironment(), SynchronizationContext.Current);
         Start(host);
 
-        Application.Run(host.Services.GetRequiredService<LoginForm>());
+        // A loop without a main form: under Mono its end then reaches it even after the forms are
+        // gone (see Navigator.ShowModal).
+        host.Services.GetRequiredService<LoginForm>().Show();
+        Application.Run();
 
         Stop(host);
     }
@@ -171,7 +174,15 @@ public static class Program
     public static void Stop(IHost host)
     {
         host.Services.GetRequiredService<IWatchDogService>().Stop();
-        host.StopAsync().GetAwaiter().GetResult();
+        var stopping = host.StopAsync();
+        // Under Mono the STA threads' posted work runs on this thread (see StaThreadManager), whose
+        // message loop has ended: it pumps until the host has stopped.
+        while (Type.GetType("Mono.Runtime") != null && !stopping.Wait(10))
+        {
+            Application.DoEvents();
+        }
+
+        stopping.GetAwaiter().GetResult();
         host.Services.GetRequiredService<LocalDatabase>().Disconnect();
         host.Services.GetRequiredService<LogManager>().Shutdown();
     }

@@ -5,6 +5,9 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using NUnit.Framework;
 using Raldevan.Assistant.Forms;
+using Raldevan.Base.Enums;
+using NavigateEventArgs = Raldevan.Base.Events.NavigateEventArgs;
+using NavigateToEvent = Raldevan.Base.Events.NavigateToEvent;
 using StandInServices;
 
 namespace Raldevan.Assistant.Tests;
@@ -98,6 +101,8 @@ internal sealed class RunningProgram : IDisposable
     public string Root { get; }
     public StandInServer Server { get; private set; }
     public IHost Host { get; private set; } = null!;
+    private ManualResetEventSlim _ended = new(true);
+    private ExceptionDispatchInfo? _error;
     public LoginForm LoginForm => Host.Services.GetRequiredService<LoginForm>();
     public LoggedInForm LoggedInForm => Host.Services.GetRequiredService<LoggedInForm>();
     public T Get<T>() where T : notnull => Host.Services.GetRequiredService<T>();
@@ -147,29 +152,61 @@ internal sealed class RunningProgram : IDisposable
         environment.AssistantServiceBaseUrl = Server.AssistantServiceBaseUrl.ToString();
         environment.ExchangeServiceBaseUrl = Server.ExchangeServiceBaseUrl.ToString();
 
-        Ui.Run(() =>
+        // Main's sequence on the UI thread: its message loop, which an exit ends, then its Stop on
+        // that same thread, which pumps nothing any more.
+        var started = new ManualResetEventSlim();
+        _ended = new ManualResetEventSlim();
+        Ui.Post(() =>
         {
-            Host = Program.BuildHost(environment, Ui.SynchronizationContext);
-            Program.Start(Host);
-            LoginForm.Show();
+            try
+            {
+                Host = Program.BuildHost(environment, Ui.SynchronizationContext);
+                Program.Start(Host);
+                started.Set();
+                LoginForm.Show();
+                Application.Run();
+                Program.Stop(Host);
+                foreach (var form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    form.Dispose();
+                }
+
+                Host.Dispose();
+            }
+            catch (Exception e)
+            {
+                _error = ExceptionDispatchInfo.Capture(e);
+            }
+            finally
+            {
+                started.Set();
+                _ended.Set();
+            }
         });
+        started.Wait();
+        _error?.Throw();
     }
 
     /// <summary>
-    /// Ends the program as its Main does after the message loop.
+    /// Ends the program the way every exit does (Views.Exit), unless it has ended already.
     /// </summary>
     public void Exit()
     {
-        Ui.Run(() =>
+        if (!_ended.IsSet)
         {
-            Program.Stop(Host);
-            foreach (var form in Application.OpenForms.Cast<Form>().ToList())
-            {
-                form.Dispose();
-            }
+            Ui.Post(() => NavigateToEvent.Navigate(new NavigateEventArgs(Views.Exit)));
+        }
 
-            Host.Dispose();
-        });
+        WaitForEnd();
+    }
+
+    /// <summary>
+    /// Main's end: the host's own shutdown timeout is 30 s, a working stop takes well under a second.
+    /// </summary>
+    public void WaitForEnd()
+    {
+        Assert.That(_ended.Wait(TimeSpan.FromSeconds(15)), Is.True, "the program ends within a few seconds of its exit");
+        _error?.Throw();
     }
 
     /// <summary>

@@ -55,8 +55,9 @@ public class ProgramStartTests
         Assert.That(Ui.Run(() => Ui.Find<Label>(about, "buildInformationLabel").Text), Is.EqualTo("You're up to date"));
         Ui.Run(() => about.Close());
 
-        // "Shut down" exits: every window closes, which ends Main's message loop.
-        Ui.Run(() => tray.ContextMenuStrip.Items[0].PerformClick());
-        Ui.WaitUntil(() => Application.OpenForms.Count == 0, "every window has closed");
+        // "Shut down" exits: every window closes, which ends Main's message loop, and the program ends.
+        Ui.Post(() => tray.ContextMenuStrip.Items[0].PerformClick());
+        program.WaitForEnd();
+        Assert.That(Application.OpenForms.Count, Is.Zero);
     }
 }

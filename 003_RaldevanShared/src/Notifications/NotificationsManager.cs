@@ -11,7 +11,7 @@ using NavigateEventArgs = Raldevan.Base.Events.NavigateEventArgs;
 
 namespace Raldevan.Shared.Notifications;
 
-public class NotificationsManager : INotificationsManager
+public class NotificationsManager : INotificationsManager, IDisposable
 {
     private readonly NotifyIcon _trayIcon;
     private readonly IVersionInformation _verInfo;
@@ -94,6 +94,11 @@ public class NotificationsManager : INotificationsManager
         NavigateToEvent.Navigate(new NavigateEventArgs(Views.Cant));
         NavigateToEvent.Navigate(new NavigateEventArgs(Views.About));
     }
+
+    /// <summary>
+    /// Takes the icon out of the tray; the host disposes this at the program's end.
+    /// </summary>
+    public void Dispose() => _trayIcon.Dispose();
 
     public void UpdateTrayState(NotificationIconTypes icon, string message)
     {
