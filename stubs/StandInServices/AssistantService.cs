@@ -1,18 +1,20 @@
-// Stand-in for the assistant service and the exchange service, which can't be had here: takes
-// pings and activities, records each (in memory and as a line of received.log in the data folder)
-// and answers 200 {}.
+// Stand-in for the assistant service, the exchange service and the log collector, which can't be
+// had here: takes pings, activities and log requests, records each (in memory and as a line of
+// received.log in the data folder) and answers 200 {}.
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace StandInServices
 {
     /// <summary>
-    /// PATCH assistant/pings, POST assistant/activities and POST exchange/activities.
+    /// PATCH assistant/pings, POST assistant/activities, POST exchange/activities and POST
+    /// otel/v1/logs (OTLP over HTTP; its protobuf body is recorded as received).
     /// </summary>
     internal sealed class AssistantService(string dataFolder, SignInAuthority authority)
     {
         public const string AssistantBase = "assistant";
         public const string ExchangeBase = "exchange";
+        public const string LogsBase = "otel";
         public const string LogFile = "received.log";
 
         private readonly List<ReceivedCall> _received = [];
@@ -61,7 +63,7 @@ namespace StandInServices
     }
 
     /// <summary>
-    /// One ping or activity as received: when, how, where, from which signed-in user (null
+    /// One ping, activity or log request as received: when, how, where, from which signed-in user (null
     /// without a valid access token) and its body.
     /// </summary>
     public sealed record ReceivedCall(DateTime Time, string Method, string Path, string? User, string Body);

@@ -1,7 +1,7 @@
-// Stand-in for the three services the program signs in against and talks to, which can't be had
-// here: the OpenID Connect sign-in authority, the configuration service (GraphQL) and the assistant
-// service. One HttpListener on http://127.0.0.1:{port}/ serves all three; the answers come from the
-// data files (read again on each request) and from the request.
+// Stand-in for the services the program signs in against and talks to, which can't be had here:
+// the OpenID Connect sign-in authority, the configuration service (GraphQL), the assistant service
+// and the log collector. One HttpListener on http://127.0.0.1:{port}/ serves them all; the answers
+// come from the data files (read again on each request) and from the request.
 using System.Collections.Specialized;
 using System.Net;
 using System.Text;
@@ -60,7 +60,12 @@ namespace StandInServices
         public Uri ExchangeServiceBaseUrl => new(BaseUri, AssistantService.ExchangeBase);
 
         /// <summary>
-        /// Pings and activities received so far, oldest first.
+        /// The configuration's agentLoggingEndpoint (the collector takes {endpoint}/v1/logs).
+        /// </summary>
+        public Uri LogCollectorEndpoint => new(BaseUri, AssistantService.LogsBase);
+
+        /// <summary>
+        /// Pings, activities and log requests received so far, oldest first.
         /// </summary>
         public IReadOnlyList<ReceivedCall> Received => _assistant.Received;
 
@@ -122,7 +127,9 @@ namespace StandInServices
             Answer answer;
             try
             {
-                using var reader = new StreamReader(request.InputStream, request.ContentEncoding ?? Encoding.UTF8);
+                // The log collector's protobuf body is kept byte for byte, one character per byte.
+                var encoding = request.ContentType == "application/x-protobuf" ? Encoding.GetEncoding("ISO-8859-1") : request.ContentEncoding ?? Encoding.UTF8;
+                using var reader = new StreamReader(request.InputStream, encoding, false);
                 answer = Route(request, reader.ReadToEnd());
             }
             catch (Exception e)
@@ -176,7 +183,8 @@ namespace StandInServices
                 ("POST", "/graphql") => _configuration.Answer(body, bearer),
                 ("PATCH", "/" + AssistantService.AssistantBase + "/pings") or
                 ("POST", "/" + AssistantService.AssistantBase + "/activities") or
-                ("POST", "/" + AssistantService.ExchangeBase + "/activities") => _assistant.Record(request.HttpMethod, path, body, bearer),
+                ("POST", "/" + AssistantService.ExchangeBase + "/activities") or
+                ("POST", "/" + AssistantService.LogsBase + "/v1/logs") => _assistant.Record(request.HttpMethod, path, body, bearer),
                 _ => Answer.Json(new JObject { ["error"] = "not_found" }, 404)
             };
         }

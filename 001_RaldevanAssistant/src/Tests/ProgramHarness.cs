@@ -123,6 +123,8 @@ internal sealed class RunningProgram : IDisposable
 
         editData?.Invoke(data);
         var program = new RunningProgram(root, new StandInServer(FreePort(), data, accessTokenLifetimeSeconds));
+        // The data file names the stand-in's usual port; its log collector is on this one's.
+        EditConfig(data, config => config["global"]!["agentLoggingEndpoint"] = program.Server.LogCollectorEndpoint.ToString());
         if (serverRunning)
         {
             program.Server.Start();

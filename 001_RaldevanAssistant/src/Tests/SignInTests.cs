@@ -26,6 +26,17 @@ public class SignInTests
     }
 
     [Test]
+    public void SignIn_SendsItsLogRecordsToTheCollectorTheConfigurationNames()
+    {
+        using var program = RunningProgram.Start();
+
+        program.SignIn();
+
+        Ui.WaitUntil(() => program.Server.Received.Any(call => call.Path == "/otel/v1/logs" && call.Body.Contains("Login Success: User clicked login")),
+            "the sign-in's log record reaches the collector");
+    }
+
+    [Test]
     public void Restart_WithStoredTokens_SignsInSilently()
     {
         using var program = RunningProgram.Start();
