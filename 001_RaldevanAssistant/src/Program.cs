@@ -107,6 +107,7 @@ public static class Program
             services.AddSingleton<IConfigServiceClient, ConfigServiceClient>();
             services.AddSingleton<ConfigServiceProvider>();
             services.AddSingleton<IConfigServiceProvider>(sp => sp.GetRequiredService<ConfigServiceProvider>());
+            services.AddSingleton<LaunchDarklyProvider>();
             services.AddSingleton<LocalFileProvider>();
             services.AddSingleton(sp =>
             {
@@ -161,6 +162,7 @@ public static class Program
         services.GetRequiredService<ConfigServiceProvider>().Initialize(services.GetRequiredService<IUserManager>(),
             services.GetRequiredService<IAuth0Client>(), environment, featureManager, services.GetRequiredService<INetworkManager>());
         featureManager.RegisterFeatureProvider(services.GetRequiredService<ConfigServiceProvider>());
+        featureManager.RegisterFeatureProvider(services.GetRequiredService<LaunchDarklyProvider>());
         featureManager.RegisterFeatureProvider(services.GetRequiredService<LocalFileProvider>());
         services.GetRequiredService<IInstallManager>().SetDefaultEnvironment(environment);
 

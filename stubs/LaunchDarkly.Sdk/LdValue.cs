@@ -1,5 +1,6 @@
 // Stand-in for LaunchDarkly's LdValue (the SDK is not served by the package registry): an
-// immutable JSON value, kept as a Newtonsoft token, with the members FeatureManager and its tests use.
+// immutable JSON value, kept as a Newtonsoft token, with the members FeatureManager, its tests and
+// LdClient use.
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -16,6 +17,7 @@ namespace LaunchDarkly.Sdk
         Object
     }
 
+    [JsonConverter(typeof(Converter))]
     public readonly struct LdValue
     {
         private readonly JToken? _token;
@@ -60,6 +62,18 @@ namespace LaunchDarkly.Sdk
         public string ToJsonString() => _token?.ToString(Formatting.None) ?? "null";
 
         public override string ToString() => ToJsonString();
+
+        /// <summary>
+        /// Written and read as the JSON value it holds, as when a user's flags are saved.
+        /// </summary>
+        internal sealed class Converter : JsonConverter<LdValue>
+        {
+            public override void WriteJson(JsonWriter writer, LdValue value, JsonSerializer serializer) =>
+                writer.WriteRawValue(value.ToJsonString());
+
+            public override LdValue ReadJson(JsonReader reader, Type objectType, LdValue existingValue, bool hasExistingValue, JsonSerializer serializer) =>
+                new(JToken.ReadFrom(reader));
+        }
 
         public sealed class ObjectBuilder
         {

@@ -42,6 +42,7 @@ namespace StandInServices
             Console.WriteLine($"  ConfigServiceEndpoint   {server.ConfigServiceEndpoint}");
             Console.WriteLine($"  AssistantServiceBaseUrl {server.AssistantServiceBaseUrl}");
             Console.WriteLine($"  ExchangeServiceBaseUrl  {server.ExchangeServiceBaseUrl}");
+            Console.WriteLine($"  LaunchDarklyRelay       {server.LaunchDarklyRelay}");
             Console.WriteLine("Press Enter or Ctrl+C to stop.");
 
             using var stop = new ManualResetEventSlim();

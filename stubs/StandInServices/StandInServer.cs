@@ -1,7 +1,7 @@
 // Stand-in for the services the program signs in against and talks to, which can't be had here:
-// the OpenID Connect sign-in authority, the configuration service (GraphQL), the assistant service
-// and the log collector. One HttpListener on http://127.0.0.1:{port}/ serves them all; the answers
-// come from the data files (read again on each request) and from the request.
+// the OpenID Connect sign-in authority, the configuration service (GraphQL), the assistant service,
+// the log collector and the LaunchDarkly relay. One HttpListener on http://127.0.0.1:{port}/ serves
+// them all; the answers come from the data files (read again on each request) and from the request.
 using System.Collections.Specialized;
 using System.Net;
 using System.Text;
@@ -20,6 +20,7 @@ namespace StandInServices
         private readonly SignInAuthority _authority;
         private readonly ConfigurationService _configuration;
         private readonly AssistantService _assistant;
+        private readonly LaunchDarklyRelay _relay;
         private Task? _loop;
         private int _stopped;
 
@@ -34,6 +35,7 @@ namespace StandInServices
             _authority = new SignInAuthority(BaseUri, data, TimeSpan.FromSeconds(accessTokenLifetimeSeconds));
             _configuration = new ConfigurationService(data, _authority);
             _assistant = new AssistantService(DataFolder, _authority);
+            _relay = new LaunchDarklyRelay(data);
             _listener.Prefixes.Add(BaseUri.AbsoluteUri);
         }
 
@@ -58,6 +60,11 @@ namespace StandInServices
         /// The environment's ExchangeServiceBaseUrl (activities below it).
         /// </summary>
         public Uri ExchangeServiceBaseUrl => new(BaseUri, AssistantService.ExchangeBase);
+
+        /// <summary>
+        /// The environment's LaunchDarklyRelay.
+        /// </summary>
+        public Uri LaunchDarklyRelay => new(BaseUri, StandInServices.LaunchDarklyRelay.Base);
 
         /// <summary>
         /// The configuration's agentLoggingEndpoint (the collector takes {endpoint}/v1/logs).
@@ -181,6 +188,7 @@ namespace StandInServices
                 ("GET", "/" + SignInAuthority.UserInfoPath) => _authority.UserInfo(bearer),
                 ("GET", "/" + SignInAuthority.LogoutPath) => _authority.Logout(request.QueryString),
                 ("POST", "/graphql") => _configuration.Answer(body, bearer),
+                ("POST", "/" + StandInServices.LaunchDarklyRelay.Base + "/evaluate") => _relay.Evaluate(body, request.Headers["Authorization"]),
                 ("PATCH", "/" + AssistantService.AssistantBase + "/pings") or
                 ("POST", "/" + AssistantService.AssistantBase + "/activities") or
                 ("POST", "/" + AssistantService.ExchangeBase + "/activities") or
@@ -251,6 +259,11 @@ namespace StandInServices
         /// config.json: global, customers by customer id, users by user id.
         /// </summary>
         public JObject Config => Read("config.json");
+
+        /// <summary>
+        /// flags.json: the environment key, flag values by LaunchDarkly customer key and by user id.
+        /// </summary>
+        public JObject Flags => Read("flags.json");
 
         /// <summary>
         /// JSON as written: strings that look like dates stay strings.

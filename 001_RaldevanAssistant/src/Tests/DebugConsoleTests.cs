@@ -36,9 +36,10 @@ public class DebugConsoleTests
     [Test]
     public void PageCommands_ReachTheirHandlers_AndAnswer()
     {
-        using var program = RunningProgram.Start();
+        // The LaunchDarkly flag that allows the console, as its relay gives it to the user.
+        using var program = RunningProgram.Start(data =>
+            RunningProgram.EditConfig(data, flags => flags["users"]!["user-1001"]!["allow-debug-window"] = true, "flags.json"));
         program.SignIn();
-        RunningProgram.SetPersistedFlag("allow-debug-window", "true");
         Ui.Run(() => NavigateToEvent.Navigate(new NavigateEventArgs(Views.Debug)));
         Ui.WaitUntil(() => DebugWindow() != null, "the debug console opens");
         var window = Ui.Run(() => DebugWindow()!);
@@ -63,7 +64,7 @@ public class DebugConsoleTests
         Send("{\"type\":\"clear-user-data\"}", "user-data-cleared");
         Assert.That(program.Get<ILocalDatabase>().LoadDefaultUser().success, Is.False);
 
-        Assert.That(Send("{\"type\":\"get-launchdarkly-settings\"}", "launchdarkly-settings"), Does.Contain("\"customerId\""));
+        Assert.That(Send("{\"type\":\"get-launchdarkly-settings\"}", "launchdarkly-settings"), Does.Contain("\"customerId\"").And.Contain("\"allow-debug-window\""));
 
         Send("{\"type\":\"login-session-expired\"}", "login-dispatched");
         Ui.WaitUntil(() => program.LoginForm.Visible && program.LoginStatus == "Session expired", "the login window shows the reason's message");

@@ -153,6 +153,7 @@ internal sealed class RunningProgram : IDisposable
         environment.ConfigServiceEndpoint = Server.ConfigServiceEndpoint.ToString();
         environment.AssistantServiceBaseUrl = Server.AssistantServiceBaseUrl.ToString();
         environment.ExchangeServiceBaseUrl = Server.ExchangeServiceBaseUrl.ToString();
+        environment.LaunchDarklyRelay = Server.LaunchDarklyRelay.ToString();
 
         // Main's sequence on the UI thread: its message loop, which an exit ends, then its Stop on
         // that same thread, which pumps nothing any more.
@@ -212,11 +213,12 @@ internal sealed class RunningProgram : IDisposable
     }
 
     /// <summary>
-    /// Changes the stand-in's configuration data, which it reads again on its next answer.
+    /// Changes the stand-in's configuration data (or another of its data files), which it reads
+    /// again on its next answer.
     /// </summary>
-    public static void EditConfig(string dataFolder, Action<Newtonsoft.Json.Linq.JObject> edit)
+    public static void EditConfig(string dataFolder, Action<Newtonsoft.Json.Linq.JObject> edit, string fileName = "config.json")
     {
-        var path = Path.Combine(dataFolder, "config.json");
+        var path = Path.Combine(dataFolder, fileName);
         var config = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(path));
         edit(config);
         File.WriteAllText(path, config.ToString());

@@ -100,6 +100,8 @@ public static class FeatureCatalog
         public static readonly ConfigServiceFlag<string> AgentLoggingSecureEndpoint = new("agentLoggingSecureEndpoint", "");
         public static readonly ConfigServiceFlag<string> AgentLoggingToken = new("agentLoggingToken", "");
         public static readonly ConfigServiceFlag<string> AgentMetricsEndpoint = new("agentMetricsEndpoint", "");
+        public static readonly ConfigServiceFlag<string> LaunchDarklyCustomerKey = new("launchDarklyCustomerKey", "");
+        public static readonly ConfigServiceFlag<string> LaunchDarklyEnvironmentKey = new("launchDarklyEnvironmentKey", "");
 
         // Set from the environment by ConfigServiceProvider.Initialize.
         public static ConfigServiceFlag<string> WebAppAddress = new("webAppAddress", "");
