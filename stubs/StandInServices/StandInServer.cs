@@ -277,6 +277,14 @@ namespace StandInServices
         public static JObject Parse(string json) =>
             ParseToken(json) as JObject ?? throw new JsonReaderException("A JSON object was expected.");
 
-        private JObject Read(string name) => Parse(File.ReadAllText(Path.Combine(folder, name)));
+        /// <summary>
+        /// Opened so that an edit of the file while it is read isn't refused.
+        /// </summary>
+        private JObject Read(string name)
+        {
+            using var file = new FileStream(Path.Combine(folder, name), FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
+            using var reader = new StreamReader(file);
+            return Parse(reader.ReadToEnd());
+        }
     }
 }
