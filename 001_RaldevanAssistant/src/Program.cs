@@ -55,10 +55,18 @@ public static class Program
         using var host = BuildHost(LoadEnvironment(), SynchronizationContext.Current);
         Start(host);
 
-        // A loop without a main form: under Mono its end then reaches it even after the forms are
-        // gone (see Navigator.ShowModal).
-        host.Services.GetRequiredService<LoginForm>().Show();
-        Application.Run();
+        var loginForm = host.Services.GetRequiredService<LoginForm>();
+        if (Type.GetType("Mono.Runtime") == null)
+        {
+            Application.Run(loginForm);
+        }
+        else
+        {
+            // Under Mono a loop without a main form: its end then reaches it even after the forms
+            // are gone (see Navigator.ShowModal).
+            loginForm.Show();
+            Application.Run();
+        }
 
         Stop(host);
     }
