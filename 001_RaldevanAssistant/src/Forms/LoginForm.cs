@@ -533,21 +533,32 @@ public class LoginForm : BaseForm, Interfaces.Views.ILoginFormView
         {
             // Resources.busy becomes the taskbar badge; any failure is ignored because the badge
             // is optional.
-            System.Drawing.Bitmap? nullBitmap = Resources.busy;
+            using System.Drawing.Bitmap? nullBitmap = Resources.busy;
             if (nullBitmap == null)
             {
                 return;
             }
 
-            System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(nullBitmap.GetHicon());
+            nint hIcon = nullBitmap.GetHicon();
+            try
+            {
+                System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(hIcon);
 
-            Raldevan.Interop.TaskbarList.SetBadge(windowHandle, icon.Handle, "Login to capture your work");
+                Raldevan.Interop.TaskbarList.SetBadge(windowHandle, icon.Handle, "Login to capture your work");
+            }
+            finally
+            {
+                DestroyIcon(hIcon);
+            }
         }
         catch
         {
             // do nothing, this is optional
         }
     }
+
+    [DllImport("user32.dll")]
+    private static extern bool DestroyIcon(nint hIcon);
 
     public void ClearStatusText()
     {
