@@ -321,10 +321,10 @@ namespace Raldevan.Assistant.Forms
                 Anchor = AnchorStyles.Top | AnchorStyles.Right
             };
 
-            // The results box is added first, so the clear button is stacked above it in the
+            // The clear button is added first, so it is stacked above the results box in the
             // panel.
             _resultsPanel.Controls.AddRange(new Control[] {
-                _resultsTextBox, _clearResultsButton
+                _clearResultsButton, _resultsTextBox
             });
         }
 
