@@ -2574,9 +2574,9 @@ public class WebDebugWindow : Form
         }
         try
         {
-            // The source rect always starts at 0,0 and fSourceClientAreaOnly is 0, so the
-            // thumbnail shows the top-left physSrcW by physSrcH pixels of the whole root window,
-            // frame included. physSrcX and physSrcY do not move it.
+            // The source rect always starts at 0,0 and fSourceClientAreaOnly is 1, so the
+            // thumbnail shows the client area of the root window, without its frame.
+            // physSrcX and physSrcY do not move it.
             var props = new DWM_THUMBNAIL_PROPERTIES
             {
                 dwFlags = DWM_TNP_RECTDESTINATION | DWM_TNP_OPACITY | DWM_TNP_VISIBLE | DWM_TNP_SOURCECLIENTAREAONLY,
@@ -2599,7 +2599,7 @@ public class WebDebugWindow : Form
                     Bottom = physSrcH
                 },
                 opacity = 255,
-                fSourceClientAreaOnly = 0, // BOOL; 0: the entire window
+                fSourceClientAreaOnly = 1, // BOOL; 1: client area only
             };
             hr = DwmUpdateThumbnailProperties(thumb, ref props);
             if (hr != 0)
