@@ -80,6 +80,10 @@ public sealed class MonitorHostService : BackgroundService
         if (isRecovery)
         {
             await HandleRecoveryMode(stoppingToken);
+            if (!UnlimitedRecoveryAttempts && ParseRecoveryAttemptFromCommandLine() >= MaxRecoveryAttempts)
+            {
+                return;
+            }
         }
         else if (StartupDelaySeconds > 0)
         {
@@ -179,7 +183,7 @@ public sealed class MonitorHostService : BackgroundService
             
             // WaitForExitAsync can return normally on the same cancellation, so this check stops a
             // restart during shutdown.
-            if (stoppingToken.IsCancellationRequested) break;
+            if (stoppingToken.IsCancellationRequested || !_isSupervising) break;
 
             if (IsRestartBudgetExceeded())
             {
@@ -196,6 +200,7 @@ public sealed class MonitorHostService : BackgroundService
             {
                 break;
             }
+            if (!_isSupervising) break;
             StartMonitor(recordRestart: true);
         }
     }
@@ -363,6 +368,17 @@ public sealed class MonitorHostService : BackgroundService
 
     private void StartMonitor(bool recordRestart = false)
     {
+        // The first launch and flag-driven starts pass false, so only supervised restarts consume
+        // the budget.
+        if (recordRestart)
+        {
+            lock (_restartLock)
+            {
+                _restartTimestamps.Enqueue(DateTimeOffset.UtcNow);
+                TrimRestartBudget();
+            }
+        }
+
         if (!File.Exists(_monitorExePath))
         {
             _logger.Error($"Monitor executable not found at {_monitorExePath}");
@@ -377,17 +393,6 @@ public sealed class MonitorHostService : BackgroundService
             LogImmediateExit(_monitorProcess);
             _logger.Error("Failed to start Monitor");
             return;
-        }
-
-        // The first launch and flag-driven starts pass false, so only supervised restarts consume
-        // the budget.
-        if (recordRestart)
-        {
-            lock (_restartLock)
-            {
-                _restartTimestamps.Enqueue(DateTimeOffset.UtcNow);
-                TrimRestartBudget();
-            }
         }
 
         _logger.Info($"Monitor started (Pid={GetSafeProcessId(_monitorProcess)}, Path={_monitorExePath})");
