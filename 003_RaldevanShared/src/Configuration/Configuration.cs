@@ -191,8 +191,8 @@ namespace Raldevan.Shared.Configuration
 namespace Raldevan.Shared.Configuration
 {
     /// <summary>
-    /// Immutable result record for one watched website. ApplicationName and DisplayName are hashed
-    /// without a null guard, so hashing needs them non-null. Group, templates and taxonomy may be
+    /// Immutable result record for one watched website. ApplicationName is hashed
+    /// without a null guard, so hashing needs it non-null. DisplayName, group, templates and taxonomy may be
     /// null and are then skipped.
     /// </summary>
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("StrawberryShake", "15.1.12.0")]
@@ -249,7 +249,7 @@ namespace Raldevan.Shared.Configuration
             // Same member-by-member comparison as the desktop entry, with Group added before
             // ImageCapture.
             return ApplicationName.Equals(other.ApplicationName) &&
-                DisplayName.Equals(other.DisplayName) &&
+                string.Equals(DisplayName, other.DisplayName) &&
                 global::StrawberryShake.Internal.ComparisonHelper.SequenceEqual(MetadataSignatures, other.MetadataSignatures) &&
                 global::StrawberryShake.Internal.ComparisonHelper.SequenceEqual(IgnoreTitles, other.IgnoreTitles) &&
                 (SuggestedTaxonomy == null && other.SuggestedTaxonomy == null ||
@@ -297,7 +297,10 @@ namespace Raldevan.Shared.Configuration
 
                 hash ^= 397 * ApplicationName.GetHashCode();
 
-                hash ^= 397 * DisplayName.GetHashCode();
+                if (DisplayName != null)
+                {
+                    hash ^= 397 * DisplayName.GetHashCode();
+                }
 
                 // A null list and an empty list both leave the hash unchanged, so they collide.
                 // Equals still decides between them.
