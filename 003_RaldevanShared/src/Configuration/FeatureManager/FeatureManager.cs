@@ -549,7 +549,11 @@ namespace Raldevan.Shared.Configuration.FeatureManager
 
                 // The stored JSON goes through the same string conversion as provider data. A bool
                 // stored as "true" or an int stored as "42" is parsed directly, and objects and
-                // arrays are deserialized.
+                // arrays are deserialized. A JSON string value (string, enum or date) is read
+                // back through the same serializer settings that wrote it.
+                if (json.StartsWith("\"", StringComparison.Ordinal))
+                    return (JsonConvert.DeserializeObject<TType>(json, GlobalJsonSettings), true);
+
                 if (ConvertData(json, out TType value))
                     return (value, true);
 
@@ -724,6 +728,10 @@ namespace Raldevan.Shared.Configuration.FeatureManager
             // If converted is null, return default
             if (converted is null)
                 return defaultValue;
+
+            // With no default there is nothing to merge from
+            if (defaultValue is null)
+                return converted;
 
             // Handle different types
             if (IsSimpleType(typeof(TType)))
