@@ -238,15 +238,15 @@ namespace Raldevan.Shared.Configuration.FeatureManager.Providers
             catch (Exception ex)
             {
                 // Any failure to read the permission is treated as "off": overrides are emptied
-                // and marked loaded, so no stale values survive.
+                // and marked not loaded, so no stale values survive and a later grant reloads.
                 _logger.Debug("LocalFileProvider failed to read allow-debug-window flag; clearing overrides for safety.", ex);
-                ClearOverrides(markLoaded: true);
+                ClearOverrides(markLoaded: false);
                 return;
             }
 
             if (!allowDebugWindow)
             {
-                ClearOverrides(markLoaded: true);
+                ClearOverrides(markLoaded: false);
                 return;
             }
 
