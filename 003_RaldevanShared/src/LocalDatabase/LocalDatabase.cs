@@ -235,6 +235,10 @@ namespace Raldevan.Shared.LocalDatabase
                 {
                     SafeCommit();
                 }
+                else
+                {
+                    InternalLocalDatabase?.Rollback();
+                }
             }
         }
 
@@ -302,12 +306,13 @@ namespace Raldevan.Shared.LocalDatabase
                 InternalLocalDatabase?.BeginTrans();
                 var userEntriesCollection = InternalLocalDatabase?.GetCollection<UserEntry>(UsersCollectionName);
 
-                // Delete by the fixed default id; nothing to delete returns false without a
-                // commit.
+                // Delete by the fixed default id; nothing to delete is rolled back and returns
+                // false.
                 bool? response = userEntriesCollection?.Delete(UserEntry.DefaultUserObjectId);
                 if (response != true)
                 {
                     _logger.Debug("ClearCurrentUser: No user entry found to delete");
+                    InternalLocalDatabase?.Rollback();
                     return false;
                 }
 
@@ -318,6 +323,7 @@ namespace Raldevan.Shared.LocalDatabase
             catch (Exception e)
             {
                 _logger.Error("Failed to clear current user from database", e);
+                InternalLocalDatabase?.Rollback();
             }
 
             return false;
@@ -672,6 +678,10 @@ namespace Raldevan.Shared.LocalDatabase
                 {
                     SafeCommit();
                 }
+                else
+                {
+                    InternalLocalDatabase?.Rollback();
+                }
             }
 
             return bRes;
@@ -708,6 +718,10 @@ namespace Raldevan.Shared.LocalDatabase
                 if (bSuccess)
                 {
                     SafeCommit();
+                }
+                else
+                {
+                    InternalLocalDatabase?.Rollback();
                 }
             }
 
@@ -825,6 +839,10 @@ namespace Raldevan.Shared.LocalDatabase
                 if (bRes)
                 {
                     SafeCommit();
+                }
+                else
+                {
+                    InternalLocalDatabase?.Rollback();
                 }
             }
         }

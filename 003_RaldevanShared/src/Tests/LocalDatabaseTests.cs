@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Raldevan.Base.Interfaces;
 using Raldevan.Interfaces;
 using Raldevan.Shared.Configuration.FeatureManager;
@@ -30,6 +31,26 @@ public class LocalDatabaseTests
 
             database.ClearCurrentUser();
             Assert.That(database.LoadDefaultUser().Item1, Is.False);
+        }
+        finally
+        {
+            database.DeleteDatabase();
+        }
+    }
+
+    [Test]
+    public void ClearCurrentUser_WithNoUser_LeavesTheUsersWritableFromAnotherThread()
+    {
+        // A sign-out with nothing stored must not hold the users collection: the next sign-in
+        // saves from another thread.
+        var database = new TestDatabase(Mock.Of<ILogger>(), Mock.Of<IFeatureManager>());
+        try
+        {
+            Assert.That(database.ClearCurrentUser(), Is.False);
+
+            var user = Mock.Of<IUser>(u => u.Id == "user-1" && u.EmailAddress == "ada@example.com" && u.FirstName == "Ada" && u.LastName == "Lovelace");
+            Assert.That(Task.Run(() => database.SaveUser(user, null, null)).Wait(10000), Is.True, "the save waited on the sign-out's transaction");
+            Assert.That(database.LoadDefaultUser().Item1, Is.True);
         }
         finally
         {
