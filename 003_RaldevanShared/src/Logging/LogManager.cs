@@ -213,7 +213,9 @@ public class LogManager : ILogManager, Raldevan.Base.Interfaces.ILogger
         {
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(data, Newtonsoft.Json.Formatting.None);
             // Each call appends one compact JSON object per line. Any I/O failure is swallowed.
-            File.AppendAllText(_testLogPath, json + Environment.NewLine);
+            using var stream = new FileStream(_testLogPath, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
+            using var writer = new StreamWriter(stream);
+            writer.Write(json + Environment.NewLine);
         }
         catch (Exception)
         {
@@ -493,6 +495,7 @@ public class LogManager : ILogManager, Raldevan.Base.Interfaces.ILogger
 
         // Add debug output when attached to debugger
         // Use level filter Verbose so all messages passing the minimum level reach the debugger
+        var previousLogger = Log.Logger;
         if (System.Diagnostics.Debugger.IsAttached)
         {
             // The global Log.Logger is replaced on every Initialize, so every call site picks up
@@ -509,6 +512,7 @@ public class LogManager : ILogManager, Raldevan.Base.Interfaces.ILogger
         {
             Log.Logger = baseConfiguration.CreateLogger();
         }
+        (previousLogger as IDisposable)?.Dispose();
         
         if (!string.IsNullOrEmpty(_testLogPath))
         {
