@@ -108,7 +108,14 @@ public class WebBrowserAuthenticator : IBrowser
 
             // A cancelled token throws here, and the catch reports it as UnknownError carrying the
             // exception message.
-            await signal.WaitAsync(token);
+            if (options.DisplayMode == DisplayMode.Visible)
+            {
+                await signal.WaitAsync(token);
+            }
+            else if (!await signal.WaitAsync(options.Timeout, token))
+            {
+                result.ResultType = BrowserResultType.Timeout;
+            }
         }
         catch (Exception ex)
         {
