@@ -403,7 +403,7 @@ namespace Raldevan.Shared.Sentry
                                 _client.SetExtra(key, boolValue);
                                 break;
                             default:
-                                _client.SetExtra(key, kvp.Value.ToString() ?? string.Empty);
+                                _client.SetExtra(key, kvp.Value?.ToString() ?? string.Empty);
                                 break;
                         }
                     }
