@@ -1323,15 +1323,15 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 			using var searcher = new ManagementObjectSearcher("root\\SecurityCenter2", "SELECT displayName, productState FROM AntiVirusProduct");
 			foreach (var mgObject in searcher.Get())
 			{
-				// A missing productState is read as 0, which gives no definitions but realtime
-				// enabled.
+				// A missing productState is read as 0, which gives definitions present but realtime
+				// disabled.
 				var productState = Convert.ToUInt32(mgObject["productState"] ?? 0);
 
 				// This reads bits 12 to 15 and bits 4 to 7. For example, 0x41000 gives 1 for the
 				// first nibble and 0 for the second, so definitions are present and realtime is
 				// enabled.
-				var definitionsPresent = ((productState >> 12) & 0xF) != 0;
-				var realtimeEnabled = ((productState >> 4) & 0xF) == 0;
+				var definitionsPresent = ((productState >> 4) & 0xF) == 0;
+				var realtimeEnabled = ((productState >> 12) & 0xF) != 0;
 
 				list.Add(new
 				{
