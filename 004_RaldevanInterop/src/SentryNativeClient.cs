@@ -370,7 +370,7 @@ public class SentryNativeClient : IDisposable
         var eventValue = SentryNative.sentry_value_new_event();
 
         // Set level
-        SentryNative.sentry_set_level(level);
+        _ = SentryNative.sentry_value_set_by_key(eventValue, "level", SentryNative.sentry_value_new_string(level.ToString().ToLowerInvariant()));
 
         // Add exception information
         var exceptionValue = SentryNative.sentry_value_new_object();
