@@ -92,7 +92,21 @@ namespace Raldevan.Interop
 
       // Blocks outside the lock until the thread has built its form and context, and rethrows any
       // exception raised during that setup.
-      threadInfo.InitializationTcs.Task.GetAwaiter().GetResult();
+      try
+      {
+        threadInfo.InitializationTcs.Task.GetAwaiter().GetResult();
+      }
+      catch
+      {
+        lock(_lock)
+        {
+          if(_staThreads.TryGetValue(name, out StaThreadInfo? current) && current == threadInfo)
+          {
+            _ = _staThreads.Remove(name);
+          }
+        }
+        throw;
+      }
       return name;
     }
 
@@ -185,7 +199,7 @@ namespace Raldevan.Interop
       }, null);
 
       // Block the current thread until the task completes or the timeout occurs.
-      if(!tcs.Task.Wait(timeout))
+      if(!((IAsyncResult)tcs.Task).AsyncWaitHandle.WaitOne(timeout))
       {
         // The posted function is not cancelled and may still run later on the STA thread.
         throw new TimeoutException($"Operation on STA thread '{name}' timed out.");
@@ -214,6 +228,10 @@ namespace Raldevan.Interop
         // Keys are copied because ReleaseThread removes entries, which would break enumeration of
         // the live dictionary.
         threadNames = _staThreads.Keys.ToList();
+        foreach(StaThreadInfo info in _staThreads.Values)
+        {
+          info.ReferenceCount = 1;
+        }
       }
 
       foreach(string name in threadNames)

@@ -411,9 +411,10 @@ public class StaThreadManager : IStaThreadManager, IDisposable
         // Caps the wait below int.MaxValue. Task.Wait rejects negatives other than -1, and the int
         // cast would overflow for spans of about 24.8 days or more.
         var timeoutMs = (int)Math.Min(timeout.TotalMilliseconds, int.MaxValue - 1);
-        // A canceled token makes Wait throw OperationCanceledException rather than return false.
-        // On a timeout the posted delegate may still run later and release its queue slot then.
-        if (!tcs.Task.Wait(timeoutMs, cancellationToken))
+        // A canceled token cancels the task through the registration, and GetResult then throws
+        // OperationCanceledException. On a timeout the posted delegate may still run later and
+        // release its queue slot then.
+        if (!((IAsyncResult)tcs.Task).AsyncWaitHandle.WaitOne(timeoutMs))
         {
             throw new TimeoutException($"Operation on STA thread '{name}' timed out after {timeoutMs} ms.");
         }
@@ -943,6 +944,10 @@ public class StaThreadManager : IStaThreadManager, IDisposable
                 return;
             }
 
+            foreach (var info in _staThreads.Values)
+            {
+                info.ReferenceCount = 1;
+            }
             // Each release uses a zero timeout, so the call only posts the shutdown message and
             // does not wait for the thread to exit. Release also takes _lock, which this thread
             // already holds, so the lock is re-entered.
