@@ -250,7 +250,7 @@ public class WebDebugWindow : Form
                 Controls.Add(_webView);
                 _webView.SendToBack();
             }
-            catch (Exception wxErr)
+            catch (Exception webViewError)
             {
                 // With no WebView, InitializeWebViewAsync returns at once and the splash shows the
                 // error instead.
@@ -261,7 +261,7 @@ public class WebDebugWindow : Form
                     var errText = new Label
                     {
                         Text = "WebView2 Runtime not available.\n\n" +
-                               "Error: " + wxErr.Message,
+                               "Error: " + webViewError.Message,
                         Dock = DockStyle.Fill,
                         TextAlign = ContentAlignment.MiddleCenter,
                         ForeColor = Color.White,
@@ -275,11 +275,11 @@ public class WebDebugWindow : Form
             {
                 // GetHicon creates an unmanaged icon. The icon is cloned so the handle can be
                 // destroyed without invalidating the form's Icon.
-                nint pHandle = Resources.MainLogo.GetHicon();
-                System.Drawing.Icon temp = System.Drawing.Icon.FromHandle(pHandle);
+                nint iconHandle = Resources.MainLogo.GetHicon();
+                System.Drawing.Icon temp = System.Drawing.Icon.FromHandle(iconHandle);
                 Icon = (System.Drawing.Icon)temp.Clone();
                 temp.Dispose();
-                DestroyIcon(pHandle);
+                DestroyIcon(iconHandle);
             }
             catch
             {
@@ -535,9 +535,7 @@ public class WebDebugWindow : Form
 
     private static string ResolveWebAssetsPath()
     {
-        var baseDir = AppContext.BaseDirectory;
-        var buildOutputPath = Path.Combine(baseDir, "WebDebugUI");
-        return buildOutputPath;
+        return Path.Combine(AppContext.BaseDirectory, "WebDebugUI");
     }
 
     private static string CreateTempFolder()
@@ -708,10 +706,10 @@ public class WebDebugWindow : Form
             try
             {
                 // Try to emit the last known session once available
-                var mi = _statusManager.GetType().GetMethod("GetCurrentSession");
-                object s = mi?.Invoke(_statusManager, null);
+                var getCurrentSession = _statusManager.GetType().GetMethod("GetCurrentSession");
+                object currentSession = getCurrentSession?.Invoke(_statusManager, null);
 
-                if (s is ISessionItem session)
+                if (currentSession is ISessionItem session)
                     OnCurrentSession(this, new DebugCurrentSessionEventArgs(session));
                 else
                 {
@@ -1017,11 +1015,11 @@ public class WebDebugWindow : Form
                 using var uia = new UIA3Automation { TransactionTimeout = TimeSpan.FromMilliseconds(250) };
                 // Highlight the element under the cursor
                 var pt = Cursor.Position;
-                AutomationElement copy = null;
-                try { copy = uia.FromPoint(pt); } catch { copy = null; }
-                if (copy != null)
+                AutomationElement hoveredElement = null;
+                try { hoveredElement = uia.FromPoint(pt); } catch { hoveredElement = null; }
+                if (hoveredElement != null)
                 {
-                    var r = copy.BoundingRectangle;
+                    var r = hoveredElement.BoundingRectangle;
                     var bounds = new Rectangle(r.X, r.Y, r.Width, r.Height);
                     _hoverHighlighter?.HighlightElement(bounds);
                 }
@@ -1261,8 +1259,7 @@ public class WebDebugWindow : Form
                             if (long.TryParse(sId, out var numv)) hwnd = (IntPtr)numv;
                             break;
                         case System.Text.Json.JsonValueKind.Number:
-                            var numv2 = hp.GetInt64();
-                            hwnd = (IntPtr)numv2;
+                            hwnd = (IntPtr)hp.GetInt64();
                             break;
                     }
                 }
@@ -1365,8 +1362,8 @@ public class WebDebugWindow : Form
         {
             // The search looks at the element itself, then walks up to 50 ancestors for the
             // nearest one with a native handle. Zero means no handle was found within that range.
-            var np = element.Properties.NativeWindowHandle.ValueOrDefault;
-            if (np != System.IntPtr.Zero) return np;
+            var nativeHandle = element.Properties.NativeWindowHandle.ValueOrDefault;
+            if (nativeHandle != System.IntPtr.Zero) return nativeHandle;
             var current = element;
             int guard = 50;
             while (guard-- > 0)
@@ -1460,8 +1457,8 @@ public class WebDebugWindow : Form
         BeginInvoke(new Action(() =>
         {
             // Intentional: write through a null pointer to generate an access violation (for testing only)
-            int* asd = (int*)0;
-            *asd = 1;
+            int* nullPointer = (int*)0;
+            *nullPointer = 1;
         }));
     }
 
@@ -1720,9 +1717,7 @@ public class WebDebugWindow : Form
         
         // Every bare word followed by a colon is quoted. {a: 1} becomes {"a": 1}. Keys that are
         // already quoted, or words before a colon inside string values, are matched as well.
-        var result = UnquotedJsonKeyPattern.Replace(trimmed, @"""$1""$2");
-        
-        return result;
+        return UnquotedJsonKeyPattern.Replace(trimmed, @"""$1""$2");
     }
 
     // Host -> Web streaming
@@ -2134,9 +2129,9 @@ public class WebDebugWindow : Form
         var patterns = new System.Collections.Generic.Dictionary<string, bool>();
         try
         {
-            foreach (var pid in el.GetSupportedPatterns())
+            foreach (var pattern in el.GetSupportedPatterns())
             {
-                patterns[pid.Name] = true;
+                patterns[pattern.Name] = true;
             }
         }
         catch { }
@@ -2206,7 +2201,7 @@ public class WebDebugWindow : Form
         {
             // The query is lowercased here, and MatchesFlaUi normalizes it again. Punctuation and
             // spaces in the query are therefore ignored.
-            var necessity = query.Trim().ToLowerInvariant();
+            var loweredQuery = query.Trim().ToLowerInvariant();
             var automation = GetFlaUiAutomation();
             var desktop = automation.GetDesktop();
             var selfPid = Process.GetCurrentProcess().Id;
@@ -2216,7 +2211,7 @@ public class WebDebugWindow : Form
                 // window itself.
                 try { if (child.Properties.ProcessId.ValueOrDefault == selfPid) continue; } catch { }
                 var path = new List<string>();
-                if (DfsFindFlaUi(child, necessity, path))
+                if (DfsFindFlaUi(child, loweredQuery, path))
                     return path.ToArray();
             }
         }
@@ -2260,7 +2255,7 @@ public class WebDebugWindow : Form
         var results = new System.Collections.Generic.List<string[]>();
         try
         {
-            var necessity = query.Trim().ToLowerInvariant();
+            var loweredQuery = query.Trim().ToLowerInvariant();
             var sw = System.Diagnostics.Stopwatch.StartNew();
             // This limit is shared with the UIA timeout constant, so a filter returns at most 2000
             // matches.
@@ -2277,7 +2272,7 @@ public class WebDebugWindow : Form
             {
                 try { if (child.Properties.ProcessId.ValueOrDefault == selfPid) continue; } catch { }
                 var path = new List<string>();
-                DfsCollectFlaUi(child, necessity, path, results, maxResults, ref visited, maxNodes, sw, maxTimeMs);
+                DfsCollectFlaUi(child, loweredQuery, path, results, maxResults, ref visited, maxNodes, sw, maxTimeMs);
                 if (results.Count >= maxResults || visited >= maxNodes || sw.ElapsedMilliseconds > maxTimeMs)
                     break;
             }
@@ -2770,7 +2765,7 @@ public class WebDebugWindow : Form
                 var cp = base.CreateParams;
                 // A tool window stays out of the taskbar and Alt+Tab. NOACTIVATE keeps the capture
                 // from stealing focus from the debugged app.
-                cp.ExStyle |= (int)(0x00000080 /* WS_EX_TOOLWINDOW */ | 0x08000000 /* WS_EX_NOACTIVATE */);
+                cp.ExStyle |= 0x00000080 /* WS_EX_TOOLWINDOW */ | 0x08000000 /* WS_EX_NOACTIVATE */;
                 return cp;
             }
         }
