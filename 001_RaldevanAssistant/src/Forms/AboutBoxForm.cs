@@ -58,14 +58,14 @@ public class AboutBoxForm : BaseForm, IAboutBoxFormView
     {
         // Handlers see CloseReason.None and a fresh Cancel of false, and a Cancel they set is not
         // copied back to e, so they can never stop this form from closing.
-        var newE = new FormClosingEventArgs( CloseReason.None, false );
-        base.OnFormClosing( newE );
+        var closingArgs = new FormClosingEventArgs( CloseReason.None, false );
+        base.OnFormClosing( closingArgs );
     }
 
     private void AboutBoxForm_Paint( object sender, PaintEventArgs e )
     {
-        var logoPoint = CalculateScaledPoint( 51, 37 );
-        DrawImage( e, Resources.WhiteLogo, CalculateScaledPoint( 54, 53 ), logoPoint.X, logoPoint.Y, false );
+        var logoSize = CalculateScaledPoint( 51, 37 );
+        DrawImage( e, Resources.WhiteLogo, CalculateScaledPoint( 54, 53 ), logoSize.X, logoSize.Y, false );
     }
 
     private void labelWebSite_Click( object? sender, EventArgs e )

@@ -259,15 +259,15 @@ public class BaseForm : Form, IBaseFormView
             tmpGraphics.DrawImage(srcImage, 0, 0);
         using (var tmpGraphics = Graphics.FromImage(tmpImage))
         {
-            var r2 = new RectangleF(center.X - r, center.Y - r, r * 2, r * 2);
+            var circleBounds = new RectangleF(center.X - r, center.Y - r, r * 2, r * 2);
 
             tmpGraphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-            using (var srush = new SolidBrush(Color.Blue))
+            using (var brush = new SolidBrush(Color.Blue))
                 tmpGraphics.FillRectangle(Brushes.Transparent, 0, 0, dstImage.Width, dstImage.Height);
 
             System.Drawing.Drawing2D.GraphicsPath gpath = new System.Drawing.Drawing2D.GraphicsPath();
 
-            gpath.AddEllipse(r2);
+            gpath.AddEllipse(circleBounds);
 
             tmpGraphics.SetClip(gpath);
 

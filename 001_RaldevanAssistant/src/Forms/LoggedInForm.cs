@@ -57,7 +57,7 @@ namespace Raldevan.Assistant.Forms
             InitializeComponent();
             
             statusManager.ResumingCapture += ResumingCapture;
-            _captureManager.OnCapturePaused += OnOnCapturePaused;
+            _captureManager.OnCapturePaused += OnCapturePaused;
             _captureManager.OnCaptureResumed += OnCaptureResumed;
 
             // The form starts in the not-paused state until a pause event says otherwise.
@@ -132,7 +132,7 @@ namespace Raldevan.Assistant.Forms
             UpdatePauseStatus(isPaused: false);
         }
 
-        private void OnOnCapturePaused(object sender, PauseCaptureEventArgs pauseCaptureEventArgs)
+        private void OnCapturePaused(object sender, PauseCaptureEventArgs pauseCaptureEventArgs)
         {
             UpdateCapturePausedMessaging(pauseCaptureEventArgs);
         }
@@ -360,9 +360,9 @@ namespace Raldevan.Assistant.Forms
                                 // The Bitmap keeps reading from the stream it was built from, so
                                 // the stream must stay open for the bitmap's lifetime; ownership
                                 // passes to the bitmap and the finally below must not dispose it.
-                                var map = new Bitmap(memStream);
+                                var avatar = new Bitmap(memStream);
                                 memStream = null; // prevent double-dispose since Bitmap reads from it
-                                return map;
+                                return avatar;
                             }
                         }
                         finally

@@ -31,7 +31,7 @@ public class LoginForm : BaseForm, Interfaces.Views.ILoginFormView
     private readonly IAssistantServiceManager _assistantServiceManager;
     private readonly IFeatureManager _featureManager;
     private bool? _previousLidState;
-    private nint _screenStateNotifyHandle = IntPtr.Zero;
+    private nint _lidSwitchNotifyHandle = IntPtr.Zero;
     private readonly INotificationsManager _notificationsManager;
     private System.Timers.Timer? _loginRetryTimer;
     private readonly object _handleCreationLock = new();
@@ -404,7 +404,7 @@ public class LoginForm : BaseForm, Interfaces.Views.ILoginFormView
     /// Registers this window for lid-switch notifications, which arrive as WM_POWERBROADCAST in
     /// WndProc; the returned handle is released in DestroyHandle.
     /// </summary>
-    private void RegisterForPowerNotifications() => _screenStateNotifyHandle = _win32Api.GetRegisterPowerSettingNotification(Handle, ref GUID_LIDSWITCH_STATE_CHANGE, 0);
+    private void RegisterForPowerNotifications() => _lidSwitchNotifyHandle = _win32Api.GetRegisterPowerSettingNotification(Handle, ref GUID_LIDSWITCH_STATE_CHANGE, 0);
 
     /// <summary>
     /// Session and power messages are observed, then always passed on to base.WndProc so default
@@ -430,7 +430,7 @@ public class LoginForm : BaseForm, Interfaces.Views.ILoginFormView
 
     protected override void DestroyHandle()
     {
-        _win32Api.UnRegisterPowerSettingNotification(_screenStateNotifyHandle);
+        _win32Api.UnRegisterPowerSettingNotification(_lidSwitchNotifyHandle);
 
         base.DestroyHandle();
     }
@@ -533,13 +533,13 @@ public class LoginForm : BaseForm, Interfaces.Views.ILoginFormView
         {
             // Resources.busy becomes the taskbar badge; any failure is ignored because the badge
             // is optional.
-            using System.Drawing.Bitmap? nullBitmap = Resources.busy;
-            if (nullBitmap == null)
+            using System.Drawing.Bitmap? badgeBitmap = Resources.busy;
+            if (badgeBitmap == null)
             {
                 return;
             }
 
-            nint hIcon = nullBitmap.GetHicon();
+            nint hIcon = badgeBitmap.GetHicon();
             try
             {
                 System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(hIcon);

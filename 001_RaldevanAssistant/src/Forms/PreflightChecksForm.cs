@@ -145,13 +145,13 @@ public class PreflightChecksForm : BaseForm, IPreflightChecksFormView
                                         // Holds only a certificate copy created here, so the
                                         // finally disposes that copy and never the certificate
                                         // object SslStream passed in.
-                                        System.Security.Cryptography.X509Certificates.X509Certificate2? shouldBeNull = null;
+                                        System.Security.Cryptography.X509Certificates.X509Certificate2? ownedCertificateCopy = null;
                                         try
                                         {
                                             System.Security.Cryptography.X509Certificates.X509Certificate2 validatedCert =
                                                 certificate is System.Security.Cryptography.X509Certificates.X509Certificate2 x509Cert
                                                     ? x509Cert
-                                                    : (shouldBeNull = new System.Security.Cryptography.X509Certificates.X509Certificate2(certificate!));
+                                                    : (ownedCertificateCopy = new System.Security.Cryptography.X509Certificates.X509Certificate2(certificate!));
                                             AppendOutput($"  ✓ {uri.Host}: Valid certificate");
                                             AppendOutput($"      Subject: {validatedCert.Subject}");
                                             AppendOutput($"      Issuer: {validatedCert.Issuer}");
@@ -160,7 +160,7 @@ public class PreflightChecksForm : BaseForm, IPreflightChecksFormView
                                         }
                                         finally
                                         {
-                                            shouldBeNull?.Dispose();
+                                            ownedCertificateCopy?.Dispose();
                                         }
                                     }
                                     else
