@@ -10,10 +10,9 @@ public static class ComErrorClassifier
     {
         // The HResult is compared as unsigned so it matches the set, whose entries are converted
         // the same way.
-        var u = HResultCodes.ToUInt(ex.HResult);
         // Any code whose low 16 bits are 266 also counts as transient, whatever its facility or
         // severity bits.
-        return Transient.Contains(u) || HResultCodes.LowWord(ex.HResult) == 266;
+        return Transient.Contains(HResultCodes.ToUInt(ex.HResult)) || HResultCodes.LowWord(ex.HResult) == HResultCodes.LOWWORD_MOVED_OR_DELETED;
     }
 
     private static readonly HashSet<uint> Transient = new HashSet<uint>

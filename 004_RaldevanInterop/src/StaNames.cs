@@ -9,6 +9,6 @@ public static partial class StaNames
     public static string ForProcess<TThread>(int pid, int generation = 0)
         where TThread : IStaThreadTag<TThread> =>
         generation > 0
-            ? $"{IStaThreadManagerExtensionsName<TThread>()}:{pid}:{generation}"
-            : $"{IStaThreadManagerExtensionsName<TThread>()}:{pid}";
+            ? $"{IStaThreadManagerExtensions.Name<TThread>()}:{pid}:{generation}"
+            : $"{IStaThreadManagerExtensions.Name<TThread>()}:{pid}";
 }

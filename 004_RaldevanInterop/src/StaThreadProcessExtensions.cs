@@ -7,7 +7,7 @@ public static partial class StaThreadProcessExtensions
     /// A null pid maps to 0, which IsValidPid rejects, so a missing pid fails with an exception
     /// instead of starting a thread.
     /// </summary>
-    private static int NormalizePid(int? pid) => unchecked((int) (pid ?? 0));
+    private static int NormalizePid(int? pid) => pid ?? 0;
     /// <summary>
     /// Values above int.MaxValue clamp to int.MaxValue, not wrap negative; e.g. 4294967295 becomes
     /// 2147483647, which still passes the pid &gt; 0 check.
