@@ -507,7 +507,7 @@ public class SessionItemProcessTests
         var mockEntry = new Mock<IWebsiteEntry>();
         mockEntry.Setup(x => x.ApplicationName).Returns("example.com");
         mockEntry.Setup(x => x.DisplayName).Returns("Example Site");
-        mockEntry.Setup(x => x.MetadataSignatures).Returns(new[] { CreateMockAccessibilitySignature("test-signature") });
+        mockEntry.Setup(x => x.MetadataSignatures).Returns(new[] { CreateAccessibilitySignatureEntry("test-signature") });
         // IgnoreTitles is null here, so this entry qualifies only because of its single signature.
         // That is why the signature test expects a length of 1.
         mockEntry.Setup(x => x.IgnoreTitles).Returns((string[]?)null);
@@ -542,7 +542,7 @@ public class SessionItemProcessTests
         var mockEntry = new Mock<IWebsiteEntry>();
         mockEntry.Setup(x => x.ApplicationName).Returns("example.com");
         mockEntry.Setup(x => x.DisplayName).Returns("Example Site");
-        mockEntry.Setup(x => x.MetadataSignatures).Returns(new[] { CreateMockAccessibilitySignature("test-signature") });
+        mockEntry.Setup(x => x.MetadataSignatures).Returns(new[] { CreateAccessibilitySignatureEntry("test-signature") });
         mockEntry.Setup(x => x.IgnoreTitles).Returns(new[] { "Loading..." });
         mockEntry.Setup(x => x.SuggestedTaxonomy).Returns(taxonomy);
         mockEntry.Setup(x => x.TitleBarTemplate).Returns("Title: {title}");
@@ -558,21 +558,20 @@ public class SessionItemProcessTests
         mockEntry1.Setup(x => x.DisplayName).Returns("Example Site 1");
         // IgnoreTitles is not set up on these entries. A loose Moq mock returns null for it, so
         // these entries qualify through their signatures only.
-        mockEntry1.Setup(x => x.MetadataSignatures).Returns(new[] { CreateMockAccessibilitySignature("test-signature-1") });
+        mockEntry1.Setup(x => x.MetadataSignatures).Returns(new[] { CreateAccessibilitySignatureEntry("test-signature-1") });
         
         var mockEntry2 = new Mock<IWebsiteEntry>();
         mockEntry2.Setup(x => x.ApplicationName).Returns("example.com");
         mockEntry2.Setup(x => x.DisplayName).Returns("Example Site 2");
-        mockEntry2.Setup(x => x.MetadataSignatures).Returns(new[] { CreateMockAccessibilitySignature("test-signature-2") });
+        mockEntry2.Setup(x => x.MetadataSignatures).Returns(new[] { CreateAccessibilitySignatureEntry("test-signature-2") });
         
         return new List<IWebsiteEntry> { mockEntry1.Object, mockEntry2.Object };
     }
 
     /// <summary>
-    /// Despite the name, this returns a real entry object, not a Moq mock. Only the signature text
-    /// differs between callers.
+    /// Only the signature text differs between callers.
     /// </summary>
-    private AccessibilitySignatureMetadataEntry CreateMockAccessibilitySignature(string signature)
+    private AccessibilitySignatureMetadataEntry CreateAccessibilitySignatureEntry(string signature)
     {
         return new AccessibilitySignatureMetadataEntry
         {

@@ -256,11 +256,11 @@ public class UrlHelperTest
     [TestCase("file:C:/just-one-slash", false)]
     [TestCase("chrome-extension://efaidnbmnnnibpcajpcglclefindmkaj/file:///C:/test.pdf", true)]       
     [TestCase("chrome-extension://efaidnbmnnnibpcajpcglclefindmkaj/http://example.com", false)]    
-    public void TestWebsiteIsLocalFile(string url, bool isValid)
+    public void TestWebsiteIsLocalFile(string url, bool expectedIsLocalFile)
     {
         // The logger is passed in so the helper can report failures without throwing.
         bool result = UrlHelper.WebsiteIsLocalFile(url, _logger);
-        ClassicAssert.AreEqual(isValid, result, "The url: " + url + ", was not recognized as a local file");
+        ClassicAssert.AreEqual(expectedIsLocalFile, result, "The url: " + url + ", was not recognized as a local file");
     }
 
     [Test]

@@ -76,7 +76,7 @@ namespace Raldevan.Base.Tests
         }
 
         [Test]
-        public void GetRecipientCount_OnlyToPopulated_ReturnsTotCount()
+        public void GetRecipientCount_OnlyToPopulated_ReturnsToCount()
         {
             // Recipients is left unset here, so this also relies on its default letting the count
             // fall back to To.
