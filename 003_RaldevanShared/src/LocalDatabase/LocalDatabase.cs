@@ -31,7 +31,7 @@ namespace Raldevan.Shared.LocalDatabase
         private const string UsersCollectionName = "users";
         protected LiteDatabase InternalLocalDatabase;
         private JsonSerializerSettings _serializerSettings;
-        private bool _initialSpecialFolder;
+        private bool _useSpecialFolderLocalApplicationData;
 
         #endregion
 
@@ -40,7 +40,7 @@ namespace Raldevan.Shared.LocalDatabase
             _logger = logger;
             _featureManager = featureManager;
             // Snapshot of the flag, so DbPathChanged can tell whether the folder really moved.
-            _initialSpecialFolder = _featureManager.GetFlag(FeatureCatalog.Environment.DbUseSpecialFolderLocalApplicationData);
+            _useSpecialFolderLocalApplicationData = _featureManager.GetFlag(FeatureCatalog.Environment.DbUseSpecialFolderLocalApplicationData);
             Initialize();
         }
 
@@ -69,12 +69,12 @@ namespace Raldevan.Shared.LocalDatabase
         public void DbPathChanged(bool value)
         {
             // Same value as the snapshot means the same folder, so the open database is kept.
-            if (value == _initialSpecialFolder)
+            if (value == _useSpecialFolderLocalApplicationData)
             {
                 return;
             }
 
-            _initialSpecialFolder = value;
+            _useSpecialFolderLocalApplicationData = value;
             Initialize();
         }
         
@@ -399,11 +399,11 @@ namespace Raldevan.Shared.LocalDatabase
 
         public CachedSession FindCachedSessionById(string id)
         {
-            var cacheEntryByKey = FindCacheEntryById(id);
+            var cacheEntry = FindCacheEntryById(id);
 
-            if (cacheEntryByKey != null)
+            if (cacheEntry != null)
             {
-                return FromDatabaseJson(cacheEntryByKey);
+                return FromDatabaseJson(cacheEntry);
             }
 
             return null;

@@ -262,10 +262,10 @@ public class VisualStudioDebugFormatter : ITextFormatter
         var time = localTime.ToString("HH:mm:ss.fff"); // Hours:minutes:seconds.milliseconds
 
         // Truncate each long string individually before using it
-        var truncatedDataItem = uc(dataItemText);
+        var truncatedDataItem = Truncate(dataItemText);
         // Each block is capped separately at 10000 characters plus an ellipsis, so one entry can
         // be about twice that length.
-        var truncatedDetails = uc(detailsText);
+        var truncatedDetails = Truncate(detailsText);
 
         if (MultiLineOutput)
         {
@@ -349,7 +349,7 @@ public class VisualStudioDebugFormatter : ITextFormatter
     }
 
     // Truncate string for output to at most max characters
-    internal static string uc(string s, int max = 10000)
+    internal static string Truncate(string s, int max = 10000)
     {
         // Null comes back as empty, so callers always get a non-null string.
         if (string.IsNullOrEmpty(s))

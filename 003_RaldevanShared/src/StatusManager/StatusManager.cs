@@ -178,11 +178,11 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 		}
 	}
 
-	private nint SetKeyboardHook(string? curModuleModuleName)
+	private nint SetKeyboardHook(string? moduleName)
 	{
 		// A missing module name yields a zero handle, which leaves the hook uninstalled. It is
 		// attempted again on the next call.
-		if (string.IsNullOrWhiteSpace(curModuleModuleName))
+		if (string.IsNullOrWhiteSpace(moduleName))
 		{
 			return IntPtr.Zero;
 		}
@@ -191,7 +191,7 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 		{
 			return _win32Api.SetWindowsHookEx(Win32ApiConstants.WH_KEYBOARD_LL,
 				_keyboardHookProc,
-				_win32Api.GetModuleHandle(curModuleModuleName), 0);
+				_win32Api.GetModuleHandle(moduleName), 0);
 		}
 		catch (Exception ex)
 		{
@@ -232,9 +232,9 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 		return IntPtr.Zero;
 	}
 
-	private nint SetMouseHook(string? curModuleModuleName)
+	private nint SetMouseHook(string? moduleName)
 	{
-		if (string.IsNullOrWhiteSpace(curModuleModuleName))
+		if (string.IsNullOrWhiteSpace(moduleName))
 		{
 			return IntPtr.Zero;
 		}
@@ -243,7 +243,7 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 		{
 			return _win32Api.SetWindowsHookEx(Win32ApiConstants.WH_MOUSE_LL,
 				_mouseHookProc,
-				_win32Api.GetModuleHandle(curModuleModuleName), 0);
+				_win32Api.GetModuleHandle(moduleName), 0);
 		}
 		catch (Exception ex)
 		{
@@ -888,10 +888,10 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 							var connectivity = ntwSet.GetConnectivity();
 
 							// IPv4 or IPv6 internet connectivity counts as connected.
-							var isConnectedToInternet = (connectivity & Vanara.PInvoke.NetListMgr.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET) != 0;
+							var isConnectedToIpV4 = (connectivity & Vanara.PInvoke.NetListMgr.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET) != 0;
 							var isConnectedToIpV6 = (connectivity & Vanara.PInvoke.NetListMgr.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET) != 0;
 
-							var internetConnected = isConnectedToInternet | isConnectedToIpV6;
+							var internetConnected = isConnectedToIpV4 | isConnectedToIpV6;
 
 							if (internetConnected)
 							{
@@ -958,10 +958,10 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 							continue;
 						}
 
-						var isConnectedToInternet = (connectivity & Vanara.PInvoke.NetListMgr.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET) != 0;
+						var isConnectedToIpV4 = (connectivity & Vanara.PInvoke.NetListMgr.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET) != 0;
 						var isConnectedToIpV6 = (connectivity & Vanara.PInvoke.NetListMgr.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET) != 0;
 
-						var internetConnected = isConnectedToInternet | isConnectedToIpV6;
+						var internetConnected = isConnectedToIpV4 | isConnectedToIpV6;
 
 						if (internetConnected)
 						{
@@ -1177,7 +1177,7 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 
 	public string InternetExplorerVersion()
 	{
-		var windowsVersion = UnKnown;
+		var ieVersion = UnKnown;
 		try
 		{
 			using var reg = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer");
@@ -1185,7 +1185,7 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 				?.ToString();
 			if (version != null)
 			{
-				windowsVersion = version;
+				ieVersion = version;
 			}
 		}
 		catch (Exception)
@@ -1193,7 +1193,7 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 			// ignored
 		}
 
-		return windowsVersion;
+		return ieVersion;
 	}
 
 	public string EdgeVersion()
@@ -1281,10 +1281,10 @@ public class StatusManager : IStatusManager, IHostedService, IDisposable
 	{
 		try
 		{
-			var cpuInfo = new ComputerInfo();
+			var computerInfo = new ComputerInfo();
 			// 1073741824 is 2^30. Integer division truncates, so 16.9 GiB reports "16 GB" and
 			// anything under 1 GiB reports "0 GB".
-			return $"{cpuInfo.TotalPhysicalMemory / 1073741824ul} GB";
+			return $"{computerInfo.TotalPhysicalMemory / 1073741824ul} GB";
 		}
 		catch (Exception)
 		{

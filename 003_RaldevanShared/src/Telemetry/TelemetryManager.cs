@@ -64,10 +64,10 @@ namespace Raldevan.Shared.Telemetry
         internal void OnFeatureFlagsReady(object? sender, IList<IFeatureSignInResult> signInResults)
         {
             _logger.Debug($"FeatureFlagsReady event received.");
-            bool flag = _featureManager.GetFlag<bool>(FeatureCatalog.Feature.OpenTelemetryEnabled);
-            _logger.Debug($"OpenTelemetryEnabled flag after SignIn = {flag}");
+            bool openTelemetryEnabled = _featureManager.GetFlag<bool>(FeatureCatalog.Feature.OpenTelemetryEnabled);
+            _logger.Debug($"OpenTelemetryEnabled flag after SignIn = {openTelemetryEnabled}");
 
-            if (flag)
+            if (openTelemetryEnabled)
             {
                 EnableTelemetry();
             }
@@ -87,7 +87,7 @@ namespace Raldevan.Shared.Telemetry
         {
             TracerProvider? oldTracer;
             MeterProvider? oldMeter;
-            // 1. Check lock — if already disabled, return immediately. No allocation, no flush.
+            // Check lock — if already disabled, return immediately. No allocation, no flush.
             lock (_lock)
             {
                 if (!_otelEnabled)

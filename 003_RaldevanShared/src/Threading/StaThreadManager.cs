@@ -553,10 +553,10 @@ public class StaThreadManager : IStaThreadManager, IDisposable
             using var registration = cancellationToken.Register(() => leaderTcs.TrySetCanceled());
 
             var context = threadInfo.Context;
-            // The leader TCS is completed from the STA thread by ExecuteCoalescedWorkAsync, but
+            // The leader TCS is completed from the STA thread by ExecuteCoalescedWork, but
             // the caller may already have completed it through timeout or cancellation. Every
             // completion uses TrySet*, so the first outcome wins and later ones are ignored.
-            context!.Post(_ => ExecuteCoalescedWorkAsync(leaderTcs, func, cancellationToken, name, key, timeout), null);
+            context!.Post(_ => ExecuteCoalescedWork(leaderTcs, func, cancellationToken, name, key, timeout), null);
 
             // Timeout control for leader as well
             using var timeoutCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
@@ -570,11 +570,11 @@ public class StaThreadManager : IStaThreadManager, IDisposable
                 UpdateCircuit(name, key, success: false);
 
                 var timeoutMs = (int)Math.Min(timeout.TotalMilliseconds, int.MaxValue - 1);
-                var tex = new TimeoutException($"Operation on STA thread '{name}' timed out after {timeoutMs} ms.");
+                var timeoutException = new TimeoutException($"Operation on STA thread '{name}' timed out after {timeoutMs} ms.");
                 // Fails the leader task so followers joined on it observe the same timeout instead
                 // of waiting for work that may still be running on the STA thread.
-                leaderTcs.TrySetException(tex);
-                throw tex;
+                leaderTcs.TrySetException(timeoutException);
+                throw timeoutException;
             }
 
             var result = await leaderTcs.Task;
@@ -605,7 +605,7 @@ public class StaThreadManager : IStaThreadManager, IDisposable
         }
     }
 
-    private void ExecuteCoalescedWorkAsync<T>(TaskCompletionSource<T> tcs, Func<Task<T>> func, CancellationToken cancellationToken, string name, string key, TimeSpan timeout)
+    private void ExecuteCoalescedWork<T>(TaskCompletionSource<T> tcs, Func<Task<T>> func, CancellationToken cancellationToken, string name, string key, TimeSpan timeout)
     {
         if (cancellationToken.IsCancellationRequested)
         {
@@ -618,15 +618,15 @@ public class StaThreadManager : IStaThreadManager, IDisposable
 
             // Synchronous delegates complete immediately and skip the continuation. Otherwise the
             // continuation runs synchronously on whatever thread completes the inner task.
-            var t = func();
-            if (t.Status == TaskStatus.RanToCompletion)
+            var workTask = func();
+            if (workTask.Status == TaskStatus.RanToCompletion)
             {
-                tcs.TrySetResult(t.Result);
+                tcs.TrySetResult(workTask.Result);
                 MarkWorkContext(name, key, timeout, "completed", inFlight: false);
             }
             else
             {
-                t.ContinueWith(task =>
+                workTask.ContinueWith(task =>
                 {
                     if (task.Status == TaskStatus.RanToCompletion)
                     {

@@ -417,13 +417,13 @@ namespace Raldevan.Shared.User
 
             // The interval is fixed from the flag at construction; ResetTimer reads it again
             // later.
-            _configServiceRefreshTimer = InitializerTimer();
+            _configServiceRefreshTimer = CreateConfigServiceRefreshTimer();
         }
 
         private double AgentConfigurationRefreshInterval
             => _featureManager.GetFlag(Timing.AgentConfigurationRefreshInterval);
 
-        private Timer InitializerTimer()
+        private Timer CreateConfigServiceRefreshTimer()
         {
             var timer = new Timer();
 
