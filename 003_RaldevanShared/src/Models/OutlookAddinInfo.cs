@@ -74,27 +74,27 @@ public record OutlookAddinInfo
 
         // Each set bit is checked on its own, so a combined value names every flag in ascending
         // bit order, e.g. 3 gives "3: Connected(1), LoadAtStartup(2)".
-        if ((loadBehaviorValue & 1) != 0)
+        if ((loadBehaviorValue & (int)OutlookLoadBehaviorFlags.Connected) != 0)
         {
-            flagNames.Add($"Connected({1})");
+            flagNames.Add($"Connected({(int)OutlookLoadBehaviorFlags.Connected})");
         }
-        if ((loadBehaviorValue & 2) != 0)
+        if ((loadBehaviorValue & (int)OutlookLoadBehaviorFlags.LoadAtStartup) != 0)
         {
-            flagNames.Add($"LoadAtStartup({2})");
+            flagNames.Add($"LoadAtStartup({(int)OutlookLoadBehaviorFlags.LoadAtStartup})");
         }
-        if ((loadBehaviorValue & 8) != 0)
+        if ((loadBehaviorValue & (int)OutlookLoadBehaviorFlags.LoadOnDemand) != 0)
         {
-            flagNames.Add($"LoadOnDemand({8})");
+            flagNames.Add($"LoadOnDemand({(int)OutlookLoadBehaviorFlags.LoadOnDemand})");
         }
-        if ((loadBehaviorValue & 16) != 0)
+        if ((loadBehaviorValue & (int)OutlookLoadBehaviorFlags.LoadFirstTimeThenOnDemand) != 0)
         {
-            flagNames.Add($"LoadFirstTimeThenOnDemand({16})");
+            flagNames.Add($"LoadFirstTimeThenOnDemand({(int)OutlookLoadBehaviorFlags.LoadFirstTimeThenOnDemand})");
         }
 
-        var knownBitsMask = 1
-            | 2
-            | 8
-            | 16;
+        var knownBitsMask = (int)OutlookLoadBehaviorFlags.Connected
+            | (int)OutlookLoadBehaviorFlags.LoadAtStartup
+            | (int)OutlookLoadBehaviorFlags.LoadOnDemand
+            | (int)OutlookLoadBehaviorFlags.LoadFirstTimeThenOnDemand;
         // Clears bits 1, 2, 8 and 16, so bit 4 and anything above 16 land here as one combined
         // number, e.g. 3 | 4 | 32 gives "Unknown(36)".
         var unknownBits = loadBehaviorValue & ~knownBitsMask;
