@@ -133,8 +133,7 @@ namespace Raldevan.Shared.Configuration.FeatureManager
                     if (localOverride.IsMerge)
                     {
                         var providerVal = GetProviderValue<TType>(flagName, defaultValue, source);
-                        var merged = MergeArrayOverride<TType>(providerVal, localOverride.Value, defaultValue);
-                        return merged;
+                        return MergeArrayOverride<TType>(providerVal, localOverride.Value, defaultValue);
                     }
 
                     // A replace override that cannot be converted to TType does not fail the
@@ -737,10 +736,10 @@ namespace Raldevan.Shared.Configuration.FeatureManager
             if (IsSimpleType(typeof(TType)))
                 return converted;
 
-            var runtimeType = typeof(TType);
+            var targetType = typeof(TType);
 
             // For arrays and collections: return converted if non-empty, otherwise default
-            if (runtimeType.IsArray || (typeof(IEnumerable).IsAssignableFrom(runtimeType) && runtimeType != typeof(string)))
+            if (targetType.IsArray || (typeof(IEnumerable).IsAssignableFrom(targetType) && targetType != typeof(string)))
             {
                 if (converted is System.Collections.IEnumerable enumerable)
                 {
@@ -999,7 +998,7 @@ namespace Raldevan.Shared.Configuration.FeatureManager
                     return false;
                 }
 
-                Type runtimeType = typeof(TType);
+                Type targetType = typeof(TType);
 
                 // Type-specific conversion (not string-based)
                 if (ldValue.Type == LaunchDarkly.Sdk.LdValueType.String)
@@ -1009,7 +1008,7 @@ namespace Raldevan.Shared.Configuration.FeatureManager
                     return ConvertData(stringValue, out converted, recursionDepth + 1);
                 }
 
-                if (runtimeType == typeof(bool))
+                if (targetType == typeof(bool))
                 {
                     converted = (TType)(object)ldValue.AsBool;
                     return true;
@@ -1018,7 +1017,7 @@ namespace Raldevan.Shared.Configuration.FeatureManager
                 // AsLong is tried first, and the double path follows for values outside int or for
                 // AsLong failures. A value that still does not fit returns false instead of
                 // truncating.
-                if (runtimeType == typeof(int))
+                if (targetType == typeof(int))
                 {
                     try
                     {
@@ -1039,20 +1038,20 @@ namespace Raldevan.Shared.Configuration.FeatureManager
                         ConversionErrorLogger?.Invoke($"LdValue.AsLong failed for Int32 conversion. LdValue type: {ldValue.Type}, JSON: {ldValue.ToJsonString()}, Exception: {ex.Message}");
                     }
 
-                    // Fallback: try to deal with floating-point member values by rounding and checking range
+                    // Fallback: try to deal with floating-point member values by truncating and checking range
                     try
                     {
                         var doubleValue = ldValue.AsDouble;
                         // Truncating drops the fraction: 3.9 becomes 3 and -3.9 becomes -3.
-                        var rounded = (long)Math.Truncate(doubleValue);
-                        if (rounded >= int.MinValue && rounded <= int.MaxValue)
+                        var truncated = (long)Math.Truncate(doubleValue);
+                        if (truncated >= int.MinValue && truncated <= int.MaxValue)
                         {
-                            converted = (TType)(object)(int)rounded;
+                            converted = (TType)(object)(int)truncated;
                             return true;
                         }
                         else
                         {
-                            ConversionErrorLogger?.Invoke($"LdValue conversion to Int32 failed: rounded double {rounded} is outside Int32 range. LdValue type: {ldValue.Type}, JSON: {ldValue.ToJsonString()}");
+                            ConversionErrorLogger?.Invoke($"LdValue conversion to Int32 failed: rounded double {truncated} is outside Int32 range. LdValue type: {ldValue.Type}, JSON: {ldValue.ToJsonString()}");
                         }
                     }
                     catch (Exception ex)
@@ -1064,25 +1063,25 @@ namespace Raldevan.Shared.Configuration.FeatureManager
                     return false;
                 }
 
-                if (runtimeType == typeof(long))
+                if (targetType == typeof(long))
                 {
                     converted = (TType)(object)ldValue.AsLong;
                     return true;
                 }
 
-                if (runtimeType == typeof(float))
+                if (targetType == typeof(float))
                 {
                     converted = (TType)(object)ldValue.AsFloat;
                     return true;
                 }
 
-                if (runtimeType == typeof(double))
+                if (targetType == typeof(double))
                 {
                     converted = (TType)(object)ldValue.AsDouble;
                     return true;
                 }
 
-                if (runtimeType == typeof(string))
+                if (targetType == typeof(string))
                 {
                     // Only non-string LdValues reach this line, so a number 5 becomes "5" and an
                     // object becomes its JSON text.
@@ -1236,9 +1235,9 @@ namespace Raldevan.Shared.Configuration.FeatureManager
                     // The immutable-aware resolver is used only when no top-level property name
                     // contains an underscore. Any underscore leaves Json.NET's default resolver in
                     // place. Nested objects are not inspected for this choice.
-                    var hasInitProps = jsonObject.Properties().Any(p => p.Name.Contains("_"));
+                    var hasUnderscoreName = jsonObject.Properties().Any(p => p.Name.Contains("_"));
                     
-                    if (!hasInitProps)
+                    if (!hasUnderscoreName)
                     {
                         resolver = new ImmutableAwareResolver();
                     }

@@ -153,11 +153,11 @@ namespace Raldevan.Shared.Configuration.FeatureManager.Providers
 
             if (UseTrackingRestApi)
             {
-                var getUserTrackingSettings = await LoadUserConfigFromRestAsync();
+                var userTrackingResponse = await LoadUserConfigFromRestAsync();
 
-                if (getUserTrackingSettings.IsSuccessStatusCode())
+                if (userTrackingResponse.IsSuccessStatusCode())
                 {
-                    var userConfig = GetUserConfiguration(getUserTrackingSettings.ResponseBody);
+                    var userConfig = GetUserConfiguration(userTrackingResponse.ResponseBody);
                     // A null or empty REST payload leaves trackingConfigLoaded false. The lists
                     // then fall back to the GraphQL customer and user data.
                     if (userConfig != null && !userConfig.IsEmpty())

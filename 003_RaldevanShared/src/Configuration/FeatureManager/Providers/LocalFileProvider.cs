@@ -145,11 +145,11 @@ namespace Raldevan.Shared.Configuration.FeatureManager.Providers
                 {
                     Dictionary<string, object?> inner = new(StringComparer.Ordinal);
 
-                    foreach ((string split, LocalSettingsOverride value) in features)
+                    foreach ((string flagName, LocalSettingsOverride value) in features)
                     {
                         // Override values become plain .NET values: arrays turn into object?[] and
                         // objects into Dictionary<string, object?>, recursively.
-                        inner[split] = ConvertJTokenToObject(value.Value);
+                        inner[flagName] = ConvertJTokenToObject(value.Value);
                     }
 
                     // Expose an immutable view (no copy, no allocation churn)
@@ -418,10 +418,10 @@ namespace Raldevan.Shared.Configuration.FeatureManager.Providers
                 // source; if a repeated key does reach here, later entries overwrite same-named
                 // flags.
                 if (!result.TryGetValue(source,
-                        out Dictionary<string, LocalSettingsOverride>? splitDict))
+                        out Dictionary<string, LocalSettingsOverride>? sourceOverrides))
                 {
-                    splitDict = new Dictionary<string, LocalSettingsOverride>(StringComparer.Ordinal);
-                    result[source] = splitDict;
+                    sourceOverrides = new Dictionary<string, LocalSettingsOverride>(StringComparer.Ordinal);
+                    result[source] = sourceOverrides;
                 }
 
                 foreach (JProperty inner in featureObj.Properties())
@@ -435,11 +435,11 @@ namespace Raldevan.Shared.Configuration.FeatureManager.Providers
                     {
                         // A merge without "$items", or with a non-array "$items", becomes a merge
                         // of an empty array rather than being dropped.
-                        JArray push = obj.TryGetValue("$items", out JToken? items) && items is JArray ja
+                        JArray mergeItems = obj.TryGetValue("$items", out JToken? items) && items is JArray ja
                             ? ja
                             : new JArray();
 
-                        splitDict[inner.Name] = LocalSettingsOverride.Merge(push);
+                        sourceOverrides[inner.Name] = LocalSettingsOverride.Merge(mergeItems);
                         continue;
                     }
 
@@ -448,7 +448,7 @@ namespace Raldevan.Shared.Configuration.FeatureManager.Providers
                     if (inner.Value.Type == JTokenType.Null)
                         continue;// ignore nulls
 
-                    splitDict[inner.Name] = LocalSettingsOverride.Replace(inner.Value);
+                    sourceOverrides[inner.Name] = LocalSettingsOverride.Replace(inner.Value);
                 }
             }
 
