@@ -59,9 +59,7 @@ public static class OutlookAddinEnumerator
         }
 
         // Merge duplicates: group by ProgId, prefer higher-priority source, and determine enabled state
-        var merged = MergeAddins(rawAddins);
-
-        return merged;
+        return MergeAddins(rawAddins);
     }
 
     /// <summary>
@@ -375,9 +373,7 @@ public static class OutlookAddinEnumerator
 
         // Fallback: resolve DLL path and get file version
         dllPath = ResolveDllPath(progId, hive, view, errors)!;
-        var result = GetFileVersion(dllPath, errors);
-
-        return result;
+        return GetFileVersion(dllPath, errors);
     }
 
     /// <summary>
@@ -438,8 +434,7 @@ public static class OutlookAddinEnumerator
             if (!string.IsNullOrEmpty(dllPath))
             {
                 // Expand environment variables
-                var expanded = Environment.ExpandEnvironmentVariables(dllPath);
-                return expanded;
+                return Environment.ExpandEnvironmentVariables(dllPath);
             }
         }
         catch (Exception ex)

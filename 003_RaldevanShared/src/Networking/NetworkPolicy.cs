@@ -213,7 +213,7 @@ namespace Raldevan.Shared.Networking
                 // The policy makes at most MaxRetryAttempts + 1 attempts in total; if the last
                 // attempt returns a retryable status, that result is returned instead of an
                 // exception being thrown.
-                var result = await retryPolicy.ExecuteAsync(async () =>
+                return await retryPolicy.ExecuteAsync(async () =>
                 {
                     // Create a new CancellationTokenSource per retry attempt to reset timeout
                     using var cts = new CancellationTokenSource(TimeSpan.FromMinutes(config.RequestTimeoutMinutes));
@@ -228,8 +228,6 @@ namespace Raldevan.Shared.Networking
 
                     return await NetworkResult.FromHttpMessageResponseAsync(response);
                 });
-
-                return result;
             }
             catch (Exception ex)
             {

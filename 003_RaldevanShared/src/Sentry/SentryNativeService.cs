@@ -326,8 +326,7 @@ namespace Raldevan.Shared.Sentry
 
             try
             {
-                var sentryEnabled = _featureManager.GetFlag<bool>(Shared.Configuration.FeatureManager.FeatureCatalog.Feature.SentryNativeEnabled);
-                return sentryEnabled;
+                return _featureManager.GetFlag<bool>(Shared.Configuration.FeatureManager.FeatureCatalog.Feature.SentryNativeEnabled);
             }
             catch (Exception exception)
             {
@@ -356,9 +355,7 @@ namespace Raldevan.Shared.Sentry
             {
                 var featureFlagConfig = _featureManager.GetFlag<SentryNativeConfiguration>(Shared.Configuration.FeatureManager.FeatureCatalog.Feature.SentryNativeConfig);
                 // Fields still null after the merge are filled by the ?? fallbacks in Initialize.
-                var mergedConfig = defaultConfig.MergeWith(featureFlagConfig);
-
-                return mergedConfig;
+                return defaultConfig.MergeWith(featureFlagConfig);
             }
             catch (Exception exception)
             {

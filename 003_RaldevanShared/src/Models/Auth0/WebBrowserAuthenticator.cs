@@ -164,8 +164,7 @@ public class WebBrowserAuthenticator : IBrowser
             form.StartPosition = FormStartPosition.Manual;
             form.AutoScaleMode = AutoScaleMode.Dpi;
           
-            var windowDefinition = AdjustWebViewScaling(webView, form);
-            form.ClientSize = windowDefinition;
+            form.ClientSize = AdjustWebViewScaling(webView, form);
 
             form.Location = new System.Drawing.Point(
                 raldevanForm.Location.X + (raldevanForm.Width / 2) - (form.ClientSize.Width / 2),
@@ -191,8 +190,7 @@ public class WebBrowserAuthenticator : IBrowser
 
             webView.Width = (int)(form.ClientSize.Width * scaleFactor);
             webView.Height = (int)(form.ClientSize.Height * scaleFactor);
-            var scaled = new System.Drawing.Size(webView.Width, webView.Height);
-            return scaled;
+            return new System.Drawing.Size(webView.Width, webView.Height);
         }
         catch { }
       
