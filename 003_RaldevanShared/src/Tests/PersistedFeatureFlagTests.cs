@@ -58,11 +58,11 @@ public class PersistedFeatureFlagTests
     {
         // Arrange - these non-persisted flags should return defaults when offline
         var stringFlag = _featureManager.GetFlag(customerId, "default-customer");
-        var boolFlag = _featureManager.GetFlag(logLevel, "Error");
+        var logLevelFlag = _featureManager.GetFlag(logLevel, "Error");
 
         // Assert - should return defaults for non-persisted flags
         Assert.That(stringFlag, Is.EqualTo("default-customer"));
-        Assert.That(boolFlag, Is.EqualTo("Error"));
+        Assert.That(logLevelFlag, Is.EqualTo("Error"));
     }
 
     [Test]
@@ -613,7 +613,7 @@ public class PersistedFeatureFlagTests
         _featureManager.ClearAllPersistedFlags();
 
         // Multiple calls to non-persisted flags should be fast (no registry lookup)
-        var startTime = System.Diagnostics.Stopwatch.StartNew();
+        var stopwatch = System.Diagnostics.Stopwatch.StartNew();
 
         for (var i = 0; i < 100; i++)
         {
@@ -621,10 +621,10 @@ public class PersistedFeatureFlagTests
             Assert.That(result, Is.EqualTo("default"));
         }
 
-        startTime.Stop();
+        stopwatch.Stop();
 
         // Should be very fast since no registry operations for non-persisted flags
-        Assert.That(startTime.ElapsedMilliseconds, Is.LessThan(10),
+        Assert.That(stopwatch.ElapsedMilliseconds, Is.LessThan(10),
             "Non-persisted flags should not hit registry (performance optimization)");
 
         // Verify nothing was cached in the persisted registry
