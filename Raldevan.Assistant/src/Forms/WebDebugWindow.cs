@@ -70,7 +70,6 @@ public class WebDebugWindow : Form
     private bool _hoverActive;
     private System.Windows.Forms.Timer _hoverTimer;
     private HighlightForm _hoverHighlighter;
-    private const int VK_CONTROL = 0x11;
 
     // Timeout for UIA transactions and connections
     private const int UiaPropertyTimeoutMs = 2000;
@@ -1065,7 +1064,7 @@ public class WebDebugWindow : Form
     private static bool IsCtrlDown()
     {
         // The high bit reports the key as down right now, independent of which window has focus.
-        try { return (GetAsyncKeyState(VK_CONTROL) & 0x8000) != 0; }
+        try { return (GetAsyncKeyState(VirtualKeys.VK_CONTROL) & 0x8000) != 0; }
         catch { return (Control.ModifierKeys & Keys.Control) == Keys.Control; }
     }
 
