@@ -79,8 +79,7 @@ public sealed class MonitorHostService : BackgroundService
 
         if (isRecovery)
         {
-            await HandleRecoveryMode(stoppingToken);
-            if (!UnlimitedRecoveryAttempts && ParseRecoveryAttemptFromCommandLine() >= MaxRecoveryAttempts)
+            if (!await HandleRecoveryMode(stoppingToken))
             {
                 return;
             }
@@ -104,7 +103,10 @@ public sealed class MonitorHostService : BackgroundService
         }
     }
 
-    private async Task HandleRecoveryMode(CancellationToken stoppingToken)
+    /// <summary>
+    /// False when the monitor is not to be started: the attempts are used up.
+    /// </summary>
+    private async Task<bool> HandleRecoveryMode(CancellationToken stoppingToken)
     {
         var attemptNumber = ParseRecoveryAttemptFromCommandLine();
         var unlimitedAttempts = UnlimitedRecoveryAttempts;
@@ -115,7 +117,7 @@ public sealed class MonitorHostService : BackgroundService
         if (!unlimitedAttempts && attemptNumber >= maxAttempts)
         {
             _logger.Error($"Maximum recovery attempts ({maxAttempts}) exceeded (attempt {attemptNumber}). Monitor will not be started.");
-            return;
+            return false;
         }
         
         var delay = CalculateRecoveryBackoffDelay(attemptNumber);
@@ -129,10 +131,11 @@ public sealed class MonitorHostService : BackgroundService
         catch (OperationCanceledException)
         {
             _logger.Info("Monitor startup cancelled during recovery delay");
-            return;
+            return true;
         }
         
         _logger.Info("Recovery delay completed; starting Monitor");
+        return true;
     }
 
     private async Task HandleInitialStartupDelay(CancellationToken stoppingToken)
