@@ -231,14 +231,7 @@ namespace Raldevan.Shared.LocalDatabase
             }
             finally
             {
-                if (bRes)
-                {
-                    SafeCommit();
-                }
-                else
-                {
-                    InternalLocalDatabase?.Rollback();
-                }
+                EndTransaction(bRes);
             }
         }
 
@@ -674,14 +667,7 @@ namespace Raldevan.Shared.LocalDatabase
             }
             finally
             {
-                if (bRes)
-                {
-                    SafeCommit();
-                }
-                else
-                {
-                    InternalLocalDatabase?.Rollback();
-                }
+                EndTransaction(bRes);
             }
 
             return bRes;
@@ -715,14 +701,7 @@ namespace Raldevan.Shared.LocalDatabase
             }
             finally
             {
-                if (bSuccess)
-                {
-                    SafeCommit();
-                }
-                else
-                {
-                    InternalLocalDatabase?.Rollback();
-                }
+                EndTransaction(bSuccess);
             }
 
             return bSuccess;
@@ -836,14 +815,7 @@ namespace Raldevan.Shared.LocalDatabase
             }
             finally
             {
-                if (bRes)
-                {
-                    SafeCommit();
-                }
-                else
-                {
-                    InternalLocalDatabase?.Rollback();
-                }
+                EndTransaction(bRes);
             }
         }
 
@@ -889,6 +861,22 @@ namespace Raldevan.Shared.LocalDatabase
             {
                 _logger.Error("Failed to serialize cachedSession to string", e);
                 return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Ends a writer's transaction: commits a completed write and rolls back any other, so no
+        /// transaction stays open to hold its collection.
+        /// </summary>
+        private void EndTransaction(bool completed)
+        {
+            if (completed)
+            {
+                SafeCommit();
+            }
+            else
+            {
+                InternalLocalDatabase?.Rollback();
             }
         }
 
